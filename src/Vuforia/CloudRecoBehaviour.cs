@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Vuforia
+{
+    // This class handles the Cloud Reco functionality.
+    public class CloudRecoBehaviour : CloudRecoAbstractBehaviour { }
+}
