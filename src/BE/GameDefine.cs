@@ -1,15 +1,9 @@
 /// <summary>
-/// Holds the shared enums of the building game: sprite control mode, worker state, the commands
+/// Holds the shared enums of the building game: worker state, the commands
 /// issued on buildings, currencies, attack and damage styles, target movement and preference, tween
 /// kinds, easing and loops, and shop categories. Every enum numbers its members implicitly from
 /// zero except PayType.
 /// </summary>
-public enum SeldadorSpriteCtrlType
-{
-    KSCT_SPRITE,
-    KSCT_SCALE,
-}
-
 namespace BE
 {
     public enum BEWorketState
