@@ -1,7 +1,7 @@
 /*
  * Runs and edits a tree of script nodes: statement nodes that run in order, loop or branch, and
  * data nodes that return typed constants or build collections. Nodes pass control signals through
- * flags on the shared program object. A control node raises break or leave, statement lists stop
+ * flags on the shared program object. A control node raises break, leave or continue, statement lists stop
  * as soon as any flag is up, and loops clear continue after each pass and break when they end, so
  * only leave reaches further out. Every node is set up the same way: Default builds its children,
  * Construct marks it built, Validate works out validity once and caches it, and Clone returns an
@@ -207,9 +207,8 @@ namespace BelteMex.ProgramTool.Command
         }
 
         /// <summary>
-        /// Break and Leave only set flags on the program. The statement list and the loop
-        /// operations read those flags and stop. Any other control type has no case here and does
-        /// nothing.
+        /// Break, Leave and Continue only set flags on the program. The statement list and the loop
+        /// operations read those flags and stop.
         /// </summary>
         public override void Invoke()
         {
@@ -220,6 +219,9 @@ namespace BelteMex.ProgramTool.Command
                     break;
                 case ControlType.Leave:
                     program.Leave();
+                    break;
+                case ControlType.Continue:
+                    program.Continue();
                     break;
             }
         }
@@ -624,6 +626,7 @@ namespace BelteMex.ProgramTool.Command
             dataType = DataType.IList;
             ReturnType = listType;
             list = new List<CommandNode>();
+            Construct();
             return this;
         }
 

@@ -4,7 +4,7 @@
  * declared by type, a local scope that is pushed and popped by name, and three control signals:
  * break, leave and continue. Each signal has a raising call, a query property and a matching
  * Resume call that clears it. The enums tag data types, operators, statement and operation kinds,
- * reference kinds, and the update phases a program may run in.
+ * and reference kinds.
  */
 using System;
 using System.Collections.Generic;
@@ -198,19 +198,4 @@ namespace BelteMex.ProgramTool.Command
 	{
 		None = 0
 	}
-
-    /// <summary>
-    /// 支持的更新类型: Update, FixedUpdate, LateUpdate, Start
-    /// </summary>
-    public enum UpdateMode : int
-    {
-        /// <summary>
-        /// Each mode is a separate bit, so modes combine with |. For example, Update | LateUpdate
-        /// is 1 + 4 = 5, and a single mode is tested with &amp;.
-        /// </summary>
-        Update = 1 << 0,
-        FixedUpdate = 1 << 1,
-        LateUpdate = 1 << 2,
-        Start = 1 << 3,
-    } 
 }

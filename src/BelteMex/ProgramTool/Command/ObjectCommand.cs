@@ -680,6 +680,22 @@ namespace BelteMex.ProgramTool.Command
 			Variables.Add(name, val);
 		}
 
+		public void AddVariable(string name, object value)
+		{
+			var val = new DataNode(this);
+			var dataType = value == null ? DataType.Empty : DataValue.GetDataType(value.GetType());
+			if (dataType == DataType.IList)
+			{
+				val.DefaultList(value.GetType());
+				AddListToVar(val, value as IEnumerable);
+			}
+			else if (dataType == DataType.Unknown)
+				val.DefaultSystemObject(value);
+			else
+				val.SetValueUnsafe(dataType, value);
+			Variables.Add(name, val);
+		}
+
 		[DoToLua]
 		public bool HasVariable(string name)
 		{
