@@ -63,7 +63,7 @@ namespace EVVAVEX
             ProgramState = CheckState.OK;
         }
 
-        public void OnError(JsonOperation_ErrorCode code, string error, Dictionary<string, string> responseHeaders)
+        public void OnError(JsonOperation_ErrorCode code, string error, Dictionary<string, string> responseHeaders, WebRequestDataBase data)
         {
             if (Use_Debug)
             {

@@ -229,7 +229,7 @@ namespace EVVAVEX
             try
             {
                 var rsaDec = new RSAx(rsa_pub_key, RSA_KEY_BITS);
-                var encBytes = Convert.FromBase64String(enc);
+                var encBytes = System.Convert.FromBase64String(enc);
                 rsaDec.Ignor_PKCS_V1_5_BYTE1_ONE_IS_VALID = true;
                 var decBytes = rsaDec.Decrypt(encBytes, false, false);
                 return System.Text.Encoding.UTF8.GetString(decBytes);

@@ -32,8 +32,8 @@ namespace EVVAVEX
 
         public Json_POST_Mode DefaultPostMode = Json_POST_Mode.ByRawData;
 
-        protected abstract void OnOperationRequest(int id, JSONNode queryJson, JSONNode postJson,object[] param);
-        protected abstract void OnOperationResponse(int id, JSONNode json,object[] param);
+        protected abstract void OnOperationRequest(int id, JSONNode queryJson, JSONNode postJson,params object[] param);
+        protected abstract void OnOperationResponse(int id, JSONNode json,params object[] param);
 
         //------------------------------------------------------------------
         public virtual string GetDateTime()
@@ -72,7 +72,7 @@ namespace EVVAVEX
     
     
         //------------------------------------------------------------------
-        protected virtual void OnProcessDownload(int id, byte[] data, object[] param)
+        protected virtual void OnProcessDownload(int id, byte[] data, params object[] param)
         {
         }
     
@@ -103,12 +103,12 @@ namespace EVVAVEX
         }
 
         //------------------------------------------------------------------
-        protected virtual void OnUploadRequest(int id, JSONNode queryJson, JSONNode postJson, List<WebRequestFile> uploadList, object[] param)
+        protected virtual void OnUploadRequest(int id, JSONNode queryJson, JSONNode postJson, List<WebRequestFile> uploadList, params object[] param)
         {
         }
 
         //------------------------------------------------------------------
-        public virtual void OnOperation(bool query, bool post, int id, string action, object[] param)
+        public virtual void OnOperation(bool query, bool post, int id, string action, params object[] param)
         {
             Web.QUERY = query;
             Web.QUERY_Mode = Json_QUERY_Mode.ByCollection;
@@ -134,7 +134,7 @@ namespace EVVAVEX
         }
 
         //------------------------------------------------------------------
-        public virtual void OnUpload(bool query, int id, string action, object[] param)
+        public virtual void OnUpload(bool query, int id, string action, params object[] param)
         {
             Web.QUERY = query;
             Web.QUERY_Mode = Json_QUERY_Mode.ByCollection;

@@ -141,7 +141,7 @@ namespace BelteMex.Network
         /// <param name="value">要解析Data的JSON物件</param>
         public void JsonObjectRequest(int requestID, int responseID, JSONNode value)
         {
-            JsonObjectRequest(requestID, responseID, value, null);
+            JsonObjectRequest(requestID, responseID, value, (Dictionary<string, string>)null);
         }
         /// <summary>
         /// 利用Json Request進行傳送
