@@ -792,6 +792,7 @@ public class ARcontroler : MonoBehaviour {
             ImageTarget.transform.parent.localPosition = new Vector3(0,100f,0);
             Obj.gameObject.SetActive(false);
             TextSign.gameObject.SetActive(true);
+            TextSign.alpha = 1f;
             Focusimage.gameObject.SetActive(true);
             Btnsshow(false, 0);
         }
