@@ -84,7 +84,7 @@ namespace BelteMex.PropertyDrawerLib
                 case ArgType.Vector4:
                     return typeof(Vector4);
                 case ArgType.Object:
-                    return Type.GetType(strVal);
+                    return System.Type.GetType(strVal);
             }
             return null;
         }

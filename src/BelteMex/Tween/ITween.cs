@@ -14,6 +14,8 @@ namespace BelteMex.Tween
         X = 1 << 0,
         Y = 1 << 1,
         Z = 1 << 2,
+        XYZ = X | Y | Z,
+        ALL = XYZ,
     }
 
     [SLua.CustomLuaClass]
