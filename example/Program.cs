@@ -162,13 +162,13 @@ public static class Host
 		return value;
 	}
 
-	// A public method of that name on one of the object's components, as a button calls it; overloads taking
+	// A public method (instance or static) of that name on one of the object's components, as a button calls it; overloads taking
 	// objects or numbers are tried before those taking strings.
 	static string Call(GameObject go, string method, List<string> args)
 	{
 		List<KeyValuePair<Component, MethodInfo>> found = new List<KeyValuePair<Component, MethodInfo>>();
 		foreach (Component c in go.GetComponents<Component>())
-			foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
+			foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static))
 				if (m.Name == method && !m.ContainsGenericParameters && m.GetParameters().Length == args.Count)
 					found.Add(new KeyValuePair<Component, MethodInfo>(c, m));
 		if (found.Count == 0)
