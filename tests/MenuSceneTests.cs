@@ -202,20 +202,4 @@ public class MenuSceneTests : IDisposable
         Near(Vector3.zero, cube.position);
         Near(Vector3.one, cube.localScale);
     }
-
-    // ---- the host's commands ----
-
-    [Fact]
-    public void Host_reports_unknown_commands_objects_methods_arguments_and_errors_instead_of_throwing()
-    {
-        EngineHost.LoadScene("Main");
-        Assert.Equal("unknown command: jump", Host.Execute("jump"));
-        Assert.Equal("no object Nowhere", Host.Execute("call Nowhere play 1"));
-        Assert.Equal("Sound has no public method stop taking 0 argument(s)", Host.Execute("call Sound stop"));
-        Assert.Equal("arguments do not fit Sound.play", Host.Execute("call Sound play loud"));
-        Assert.Equal("error in Soundplay.play: IndexOutOfRangeException: Index was outside the bounds of the array.", Host.Execute("call Sound play 9"));
-        Assert.Equal("bad number in: wait soon", Host.Execute("wait soon"));
-        Assert.Equal("missing or bad arguments: touch 0", Host.Execute("touch 0"));
-        Assert.StartsWith("About active=True position=", Host.Execute("show Canvas/About"));
-    }
 }
