@@ -8,25 +8,14 @@ using Vuforia;
 using Xunit;
 
 // The `Building` scene, driven as a user drives it: tracking, touches, the photo, light, window and shop buttons.
-public class BuildingSceneTests : IDisposable
+public class BuildingSceneTests : SceneTest
 {
-	readonly List<string> reports = new List<string>();
-	readonly Action<string> report;
-
 	public BuildingSceneTests()
 	{
-		Scenes.Register();
-		EngineHost.Reset();
 		Main_2.ScenesLight = true;	// a static: as a fresh app starts
-		report = reports.Add;
-		EngineHost.Reported += report;
 		EngineHost.LoadScene("Building");
 	}
 
-	public void Dispose() { EngineHost.Reported -= report; }
-
-	static GameObject Go(string name) { return EngineHost.Find(name); }
-	static T Get<T>(string name) { return Go(name).GetComponent<T>(); }
 	static Main_2 Main { get { return Get<Main_2>("Main_2"); } }
 	static TouchControl2 Viewer { get { return Get<TouchControl2>("CameraRig"); } }
 	static float PanelX { get { return ((RectTransform)Go("ARPanel").transform).anchoredPosition.x; } }
@@ -45,10 +34,6 @@ public class BuildingSceneTests : IDisposable
 		Assert.True((expected - actual).magnitude < within, "expected " + expected + ", got " + actual);
 	}
 
-	static Touch T(int id, TouchPhase phase, float x, float y, float dx = 0, float dy = 0)
-	{
-		return new Touch { fingerId = id, phase = phase, position = new Vector2(x, y), deltaPosition = new Vector2(dx, dy) };
-	}
 
 	[Fact]
 	public void Building_target_slides_the_panel_lights_switch_day_and_night_and_a_window_opens_and_closes()
@@ -111,7 +96,7 @@ public class BuildingSceneTests : IDisposable
 
 		// Found: a sideways drag turns the target's parent.
 		Track(TrackableBehaviour.Status.TRACKED);
-		EngineHost.SetTouches(T(0, TouchPhase.Moved, 600, 500, 30, 0));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Moved, 600, 500, 30, 0));
 		EngineHost.Advance(0.5f);
 		Assert.InRange(Go("ARWorld").transform.eulerAngles.y, 5f, 90f);
 		EngineHost.SetTouches();
@@ -127,17 +112,17 @@ public class BuildingSceneTests : IDisposable
 
 		// One finger with the pointer moving right turns the orbit.
 		EngineHost.SetAxis("Mouse X", 1);
-		EngineHost.SetTouches(T(0, TouchPhase.Moved, 600, 500, 30, 0));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Moved, 600, 500, 30, 0));
 		EngineHost.Advance(0.25f);
 		EngineHost.SetAxis("Mouse X", 0);
 		Assert.InRange(rig.eulerAngles.y, 280f, 340f);
 
 		// Two fingers spreading zoom in.
-		EngineHost.SetTouches(T(0, TouchPhase.Began, 900, 540), T(1, TouchPhase.Began, 1000, 540));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Began, 900, 540), Finger(1, TouchPhase.Began, 1000, 540));
 		EngineHost.Frame();
 		for (int k = 1; k <= 3; k++)
 		{
-			EngineHost.SetTouches(T(0, TouchPhase.Moved, 900 - 5 * k, 540), T(1, TouchPhase.Moved, 1000 + 5 * k, 540));
+			EngineHost.SetTouches(Finger(0, TouchPhase.Moved, 900 - 5 * k, 540), Finger(1, TouchPhase.Moved, 1000 + 5 * k, 540));
 			EngineHost.Frame();
 		}
 		Assert.InRange(Vector3.Distance(rig.position, pivot.position), 10f, 13.5f);

@@ -7,22 +7,17 @@ using Xunit;
 using Status = Vuforia.TrackableBehaviour.Status;
 
 // The `Card` scene, driven as a user drives it: tracking, touches and the scene's buttons.
-public class CardSceneTests : IDisposable
+public class CardSceneTests : SceneTest
 {
-    readonly List<string> reports = new List<string>();
-
     public CardSceneTests()
     {
         CameraOn();
-        Scenes.Register();
-        EngineHost.Reset();
         EngineHost.LoadScene("Card");
-        EngineHost.Reported += reports.Add;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        EngineHost.Reported -= reports.Add;
+        base.Dispose();
         CameraOn();
     }
 
@@ -37,15 +32,8 @@ public class CardSceneTests : IDisposable
         ARCamSet.cam = true;
     }
 
-    static GameObject Go(string name) { return EngineHost.Find(name); }
     static Transform T(string name) { return Go(name).transform; }
-    static T Get<T>(string name) { return Go(name).GetComponent<T>(); }
     static void Track(Status status) { Get<ImageTargetBehaviour>("ImageTarget").SetStatus(status); }
-
-    static Touch Finger(int id, TouchPhase phase, float x, float y, float dx = 0, float dy = 0)
-    {
-        return new Touch { fingerId = id, phase = phase, position = new Vector2(x, y), deltaPosition = new Vector2(dx, dy) };
-    }
 
     // A second finger lands at x = from and moves to x = to (the first holds at 100), then both lift.
     static void Pinch(float from, float to)

@@ -8,30 +8,24 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class MenuSceneTests : IDisposable
+public class MenuSceneTests : SceneTest
 {
-    readonly List<string> reports = new List<string>();
     readonly string data = Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
     readonly string oldData = EngineHost.DataFolder;
 
     public MenuSceneTests()
     {
-        Scenes.Register();
-        EngineHost.Reset();
         EngineHost.DataFolder = data;
-        EngineHost.Reported += reports.Add;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        EngineHost.Reported -= reports.Add;
+        base.Dispose();
         EngineHost.Reset();
         EngineHost.DataFolder = oldData;
         if (Directory.Exists(data))
             Directory.Delete(data, true);
     }
-
-    static T Get<T>(string name) where T : Component { return EngineHost.Find(name).GetComponent<T>(); }
 
     static string DataSet(string root, string ext) { return Path.Combine(root, "Vuforia", "Chiayi_Trainstation" + ext); }
 
@@ -185,7 +179,7 @@ public class MenuSceneTests : IDisposable
     public void DOTween_demos_move_their_targets()
     {
         EngineHost.LoadScene("Tweens");
-        Transform a = EngineHost.Find("CubeA").transform, b = EngineHost.Find("CubeB").transform, cube = EngineHost.Find("Cube").transform;
+        Transform a = Go("CubeA").transform, b = Go("CubeB").transform, cube = Go("Cube").transform;
         EngineHost.Advance(0.5f);
         Near(new Vector3(-4.5f, 1.5f, 0f), a.position);
         Near(new Vector3(1.5f, 1.5f, 0f), b.position);

@@ -6,24 +6,14 @@ using Vuforia;
 using Xunit;
 
 // The `Station` scene, driven as a user drives it: tracking, touches and the panel's buttons.
-public class StationSceneTests : IDisposable
+public class StationSceneTests : SceneTest
 {
-	readonly List<string> reports = new List<string>();
-	readonly Action<string> report;
-
 	public StationSceneTests()
 	{
-		Scenes.Register();
-		EngineHost.Reset();
 		StationChange.ARfound = false;	// a static: as a fresh app starts
-		report = reports.Add;
-		EngineHost.Reported += report;
 		EngineHost.LoadScene("Station");
 	}
 
-	public void Dispose() { EngineHost.Reported -= report; }
-
-	static GameObject Go(string name) { return EngineHost.Find(name); }
 	static StationChange Change { get { return Go("StationChange").GetComponent<StationChange>(); } }
 	static TouchManager_Template Manager { get { return Go("TouchManager").GetComponent<TouchManager_Template>(); } }
 	static Transform Model { get { return Go("StationModel").transform; } }
@@ -32,10 +22,6 @@ public class StationSceneTests : IDisposable
 
 	static void Near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 1e-3f, "expected " + expected + ", got " + actual); }
 
-	static Touch T(int id, TouchPhase phase, float x, float y, float dx = 0, float dy = 0)
-	{
-		return new Touch { fingerId = id, phase = phase, position = new Vector2(x, y), deltaPosition = new Vector2(dx, dy) };
-	}
 
 	[Fact]
 	public void Station_target_found_shows_the_scene_and_drops_the_card_lost_shows_the_scan_marker()
@@ -130,12 +116,12 @@ public class StationSceneTests : IDisposable
 	public void Station_model_waits_for_the_fingers_to_lift_turns_on_a_drag_moves_and_scales_with_two_and_parks_on_lost()
 	{
 		// Found while a finger still rests on the screen: the model is shown but ignores touches until it lifts.
-		EngineHost.SetTouches(T(0, TouchPhase.Stationary, 500, 500));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Stationary, 500, 500));
 		Track(TrackableBehaviour.Status.TRACKED);
 		Assert.True(Model.gameObject.activeSelf);
 		Assert.Same(Go("StationTarget").transform, Model.parent);
 		Assert.Contains("reset", reports);
-		EngineHost.SetTouches(T(0, TouchPhase.Moved, 560, 500, 60, 0));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Moved, 560, 500, 60, 0));
 		EngineHost.Advance(0.3f);
 		Assert.True(Model.localRotation == Quaternion.identity);
 		Assert.False(Manager.op);
@@ -144,19 +130,19 @@ public class StationSceneTests : IDisposable
 		Assert.True(Manager.op);
 
 		// One finger drags sideways: the model turns about y (and tilts to the 10 degree floor).
-		EngineHost.SetTouches(T(0, TouchPhase.Moved, 560, 500, 60, 0));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Moved, 560, 500, 60, 0));
 		EngineHost.Advance(0.5f);
 		Assert.InRange(Model.localEulerAngles.y, 10f, 90f);
 		Assert.Equal(10f, Model.localEulerAngles.x, 2);
 
 		// Two fingers: the model follows the pointer and spreading them scales it up.
 		EngineHost.SetMouse(new Vector3(960, 540, 0), false);
-		EngineHost.SetTouches(T(0, TouchPhase.Began, 900, 540), T(1, TouchPhase.Began, 1020, 540));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Began, 900, 540), Finger(1, TouchPhase.Began, 1020, 540));
 		EngineHost.Advance(0.05f);
 		for (int k = 1; k <= 10; k++)
 		{
 			EngineHost.SetMouse(new Vector3(960 + 10 * k, 540, 0), false);
-			EngineHost.SetTouches(T(0, TouchPhase.Moved, 900 - 10 * k, 540), T(1, TouchPhase.Moved, 1020 + 10 * k, 540));
+			EngineHost.SetTouches(Finger(0, TouchPhase.Moved, 900 - 10 * k, 540), Finger(1, TouchPhase.Moved, 1020 + 10 * k, 540));
 			EngineHost.Advance(0.02f);
 		}
 		Assert.InRange(Model.position.x, 0.9f, 1.2f);
@@ -180,7 +166,7 @@ public class StationSceneTests : IDisposable
 	{
 		CameraDevice.Instance.Init(CameraDevice.CameraDirection.CAMERA_DEFAULT);	// the device is static: running, as at start
 		CameraDevice.Instance.Start();
-		EngineHost.SetTouches(T(0, TouchPhase.Stationary, 500, 500));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Stationary, 500, 500));
 		EngineHost.Advance(0.1f);
 		Assert.NotEqual(Vector3.one, Go("Focus").transform.localScale);
 		Assert.Contains("Vuforia CameraDevice.SetFocusMode(FOCUS_MODE_CONTINUOUSAUTO) -> True", reports);
@@ -200,7 +186,7 @@ public class StationSceneTests : IDisposable
 	public void Touch_control_ignores_lost_while_off_and_touches_over_ui_and_clamps_the_pinch()
 	{
 		// Lost while the control waits for the finger to lift leaves the model in place.
-		EngineHost.SetTouches(T(0, TouchPhase.Stationary, 500, 500));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Stationary, 500, 500));
 		Track(TrackableBehaviour.Status.TRACKED);
 		Track(TrackableBehaviour.Status.NOT_FOUND);
 		Assert.Same(Go("StationTarget").transform, Model.parent);
@@ -210,17 +196,17 @@ public class StationSceneTests : IDisposable
 		EngineHost.Advance(0.05f);
 		Assert.True(Manager.op);
 		EngineHost.PointerOverUI = true;
-		EngineHost.SetTouches(T(0, TouchPhase.Moved, 560, 500, 60, 0));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Moved, 560, 500, 60, 0));
 		EngineHost.Advance(0.3f);
 		Assert.True(Model.localRotation == Quaternion.identity);
 		EngineHost.PointerOverUI = false;
 
 		// A wide pinch: the scale eases toward at most 1.5.
-		EngineHost.SetTouches(T(0, TouchPhase.Began, 900, 540), T(1, TouchPhase.Began, 1020, 540));
+		EngineHost.SetTouches(Finger(0, TouchPhase.Began, 900, 540), Finger(1, TouchPhase.Began, 1020, 540));
 		EngineHost.Advance(0.05f);
 		for (int k = 1; k <= 60; k++)
 		{
-			EngineHost.SetTouches(T(0, TouchPhase.Moved, 900 - 15 * k, 540), T(1, TouchPhase.Moved, 1020 + 15 * k, 540));
+			EngineHost.SetTouches(Finger(0, TouchPhase.Moved, 900 - 15 * k, 540), Finger(1, TouchPhase.Moved, 1020 + 15 * k, 540));
 			EngineHost.Advance(0.02f);
 		}
 		Assert.InRange(Model.localScale.x, 1.4f, 1.5f);

@@ -8,23 +8,14 @@ using Vuforia;
 using Xunit;
 
 // The Tour scene driven as a visitor drives it: buttons call the scripts' public methods, the camera reports targets.
-public class TourSceneTests : IDisposable
+public class TourSceneTests : SceneTest
 {
-    readonly List<string> reports = new List<string>();
-
     public TourSceneTests()
     {
-        Scenes.Register();
-        EngineHost.Reset();
-        EngineHost.Reported += reports.Add;
         EngineHost.LoadScene("Tour");
         EngineHost.Advance(1f);
     }
 
-    public void Dispose() { EngineHost.Reported -= reports.Add; }
-
-    static GameObject Go(string name) { return EngineHost.Find(name); }
-    static T Get<T>(string name) where T : Component { return Go(name).GetComponent<T>(); }
     static ARcontroler Ar { get { return Get<ARcontroler>("ARcontroler"); } }
     static float ContentY { get { return Go("Content").transform.localPosition.y; } }
     static bool Track(int target, TrackableBehaviour.Status status) { return Get<ImageTargetBehaviour>("Target" + target).SetStatus(status); }

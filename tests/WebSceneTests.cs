@@ -11,26 +11,22 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class WebSceneTests : IDisposable
+public class WebSceneTests : SceneTest
 {
     readonly BackendServer server = new BackendServer();
-    readonly List<string> reports = new List<string>();
     readonly string data = Path.Combine(Path.GetTempPath(), "web-tests-" + Guid.NewGuid().ToString("N"));
     readonly string oldData = EngineHost.DataFolder, oldServer = Scenes.Server;
 
     public WebSceneTests()
     {
-        Scenes.Register();
-        EngineHost.Reset();
         EngineHost.DataFolder = Path.Combine(data, "device");
         server.Start(0, Path.Combine(data, "server"));
         Scenes.Server = server.Url;
-        EngineHost.Reported += reports.Add;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        EngineHost.Reported -= reports.Add;
+        base.Dispose();
         EngineHost.Reset();
         server.Dispose();
         EngineHost.DataFolder = oldData;
@@ -38,7 +34,7 @@ public class WebSceneTests : IDisposable
         Directory.Delete(data, true);
     }
 
-    static bool Active(string name) { return EngineHost.Find(name).activeSelf; }
+    static bool Active(string name) { return Go(name).activeSelf; }
 
     // Steps frames until done (at most 10 s of real time: frames are paced while a request is in flight).
     static void WaitFor(Func<bool> done)
@@ -48,7 +44,7 @@ public class WebSceneTests : IDisposable
         Assert.True(done());
     }
 
-    string Log { get { return EngineHost.Find("Log").GetComponent<Text>().text; } }
+    string Log { get { return Get<Text>("Log").text; } }
 
     // ---- job 16 ----
 
@@ -68,7 +64,7 @@ public class WebSceneTests : IDisposable
         Assert.Equal("/licence/verify", server.LastRequest.Path);
         Assert.Equal("ABCD1234", server.LastRequest.Fields["licenseKey"]);
         Assert.Equal("stand-in-device-0001", server.LastRequest.Fields["deviceUUID"]);
-        Assert.False(EngineHost.Find("Licence").GetComponent<EVVAVEX_Verify>().Valid);
+        Assert.False(Get<EVVAVEX_Verify>("Licence").Valid);
         Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "LicenseKey.dat")));
 
         Host.Execute("call Licence OK");
@@ -102,7 +98,7 @@ public class WebSceneTests : IDisposable
         Assert.True(Active("PleaseWait"));
         WaitFor(() => Active("InputLicenseKey"));
         Assert.Equal("/licence/state", server.LastRequest.Path);
-        Assert.False(EngineHost.Find("Licence").GetComponent<EVVAVEX_Verify>().UseCheat);
+        Assert.False(Get<EVVAVEX_Verify>("Licence").UseCheat);
     }
 
     // ---- job 17 ----
@@ -132,7 +128,7 @@ public class WebSceneTests : IDisposable
         Assert.StartsWith("Upload. Json:{\"result\":\"success\"", log[4]);
         Assert.Equal("On Logout. Json:{\"result\":\"success\"}", log[5]);
         Assert.Equal("hello", File.ReadAllText(Path.Combine(server.DataDir, "uploads", "ann", "notes.txt")));
-        Assert.Null(EngineHost.Find("Sample").GetComponent<WebAuthoSample>().Ticket);
+        Assert.Null(Get<WebAuthoSample>("Sample").Ticket);
     }
 
     // ---- job 18 ----
@@ -149,7 +145,7 @@ public class WebSceneTests : IDisposable
         Assert.Equal("/get_file", server.LastRequest.Path);
         Assert.Contains("System.Byte[]", reports);
 
-        EngineHost.Find("Download").GetComponent<TestDownload>().FileType = TestDownload.Type.Tip;
+        Get<TestDownload>("Download").FileType = TestDownload.Type.Tip;
         Host.Execute("call Download Send");
         WaitFor(() => reports.Exists(r => r.StartsWith("Error:")));
         Assert.Equal("Problem.TipData", server.LastRequest.Fields["type"]);
