@@ -54,17 +54,8 @@ public static class BuildingScene
 		Scrollbar scrollbar = Kit.UI("InfoScroll", infoWindow.transform, typeof(Scrollbar)).GetComponent<Scrollbar>();
 		nameWindow.SetActive(false);
 		infoWindow.SetActive(false);
-		CanvasGroup cover = Kit.UI("Cover", canvas, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
-		cover.alpha = 0;
-		cover.blocksRaycasts = false;
-
-		// Day while "Light" is set (the controller's default), night otherwise.
-		Animator sun = Kit.Obj("Sun", null, typeof(Animator)).GetComponent<Animator>();
-		sun.AddState("Day");
-		sun.AddState("Night");
-		sun.AddTransition("Day", "Night", a => !a.GetBool("Light"));
-		sun.AddTransition("Night", "Day", a => a.GetBool("Light"));
-		sun.SetBool("Light", true);
+		CanvasGroup cover = Kit.Cover(canvas);
+		Animator sun = Kit.BoolStates(Kit.Obj("Sun", null, typeof(Animator)).GetComponent<Animator>(), "Light", "Day", "Night");
 
 		TouchControl2 viewer = rig.AddComponent<TouchControl2>();
 		viewer.mycamera = camera.transform;

@@ -25,4 +25,24 @@ public static class Kit
 	{
 		return Obj(name, parent).AddComponent<T>();
 	}
+
+	// A clear cover over the UI that lets touches through.
+	public static CanvasGroup Cover(Transform canvas)
+	{
+		CanvasGroup cover = UI("Cover", canvas, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+		cover.alpha = 0;
+		cover.blocksRaycasts = false;
+		return cover;
+	}
+
+	// The animator's graph: state on while the bool is set (the controller's default), state off otherwise.
+	public static Animator BoolStates(Animator animator, string parameter, string on, string off)
+	{
+		animator.AddState(on);
+		animator.AddState(off);
+		animator.AddTransition(on, off, a => !a.GetBool(parameter));
+		animator.AddTransition(off, on, a => a.GetBool(parameter));
+		animator.SetBool(parameter, true);
+		return animator;
+	}
 }

@@ -63,17 +63,10 @@ public static class StationScene
 		message.blocksRaycasts = false;
 		for (int i = 0; i < 3; i++)
 			Kit.UI("Window" + i, windows).SetActive(false);
-		CanvasGroup cover = Kit.UI("Cover", canvas, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
-		cover.alpha = 0;
-		cover.blocksRaycasts = false;
+		CanvasGroup cover = Kit.Cover(canvas);
 
-		// The map hint is shown while "ON" (the controller's default), i.e. no target and no station selected.
-		Animator hint = Kit.UI("MapHint", canvas, typeof(Animator)).GetComponent<Animator>();
-		hint.AddState("Shown");
-		hint.AddState("Hidden");
-		hint.AddTransition("Shown", "Hidden", a => !a.GetBool("ON"));
-		hint.AddTransition("Hidden", "Shown", a => a.GetBool("ON"));
-		hint.SetBool("ON", true);
+		// The map hint is shown while "ON", i.e. no target and no station selected.
+		Animator hint = Kit.BoolStates(Kit.UI("MapHint", canvas, typeof(Animator)).GetComponent<Animator>(), "ON", "Shown", "Hidden");
 
 		TouchControl2 viewer = rig.AddComponent<TouchControl2>();
 		viewer.mycamera = camera.transform;
