@@ -274,26 +274,8 @@ namespace UnityEngine
 			else if (depth > 7) sb.Append("{}");
 			else WriteObject(sb, v ?? Activator.CreateInstance(t), depth);
 		}
-		static void WriteString(StringBuilder sb, string s)
-		{
-			sb.Append('"');
-			foreach (char c in s)
-			{
-				switch (c)
-				{
-					case '"': sb.Append("\\\""); break;
-					case '\\': sb.Append("\\\\"); break;
-					case '\n': sb.Append("\\n"); break;
-					case '\r': sb.Append("\\r"); break;
-					case '\t': sb.Append("\\t"); break;
-					default:
-						if (c < 0x20) sb.Append("\\u").Append(((int)c).ToString("x4"));
-						else sb.Append(c);
-						break;
-				}
-			}
-			sb.Append('"');
-		}
+		static readonly JsonSerializerOptions Plain = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+		static void WriteString(StringBuilder sb, string s) { sb.Append(JsonSerializer.Serialize(s, Plain)); }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
