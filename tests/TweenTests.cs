@@ -91,6 +91,42 @@ public class TweenTests
         EngineHost.Advance(0.3f);
         Assert.Equal(held, b);
         Assert.False(first.IsPlaying || second.IsPlaying);
+
+        // A restart runs from the head again, and a stop reaches the running head.
+        first.RunTween();
+        EngineHost.Advance(0.1f);
+        first.StopTween();
+        held = a;
+        EngineHost.Advance(0.3f);
+        Assert.Equal(held, a);
+        Assert.False(first.IsPlaying);
+    }
+
+    [Fact]
+    public void Steps_without_an_update_wait_their_time_then_go_on()
+    {
+        int finals = 0;
+        float b = -1f;
+        var timer = host.NewEmptyTween(0.3f).OnFinal(() => finals++);
+        timer.ValueFromTo(0.1f, 0f, v => b = v, 1f);
+        timer.StartTween();
+        EngineHost.Advance(0.2f);
+        Assert.Equal(0, finals);
+        EngineHost.Advance(0.4f);
+        Assert.Equal(1, finals);
+        Assert.Equal(1f, b);
+        Assert.False(timer.IsPlaying);
+
+        var p = new TweenProcess { FinalAction = o => finals++ };
+        p.Processes.Add(new TweenProcess.TweenItem { Time = 0.3f });
+        p.Processes.Add(new TweenProcess.TweenItem { Time = 0.1f, UpdateAction = Record });
+        p.StartTween(host);
+        EngineHost.Advance(0.2f);
+        Assert.Empty(calls);
+        EngineHost.Advance(0.4f);
+        Assert.Equal(new[] { 1f }, Values(RunState.End));
+        Assert.Equal(2, finals);
+        Assert.False(p.IsPlaying);
     }
 
     [Fact]
@@ -122,6 +158,8 @@ public class TweenTests
         float curved = 0f;
         var curve = new CurveTween { Curves = new[] { AnimationCurve.Linear(0f, 0f, 1f, 2f) } };
         host.MoveTo(t, 0.2f, new Vector3(5f, 5f, 5f), false, V3Flag.X).StartTween();
+        t.rotation = Quaternion.Euler(30f, 0f, 0f);
+        host.RotateTo(t, 0.2f, new Vector3(0f, 90f, 0f), false, V3Flag.Y).StartTween();
         host.ScaleTo(t, 0.2f, new Vector3(2f, 2f, 2f)).StartTween();
         host.AlphaTo(group, 0.2f, 0f).StartTween();
         host.ColorTo(image, 0.2f, Color.red).StartTween();
@@ -129,6 +167,7 @@ public class TweenTests
         host.CurveTo(curve, 0.2f, () => 1f, v => curved = (float)v, 3f, 1).StartTween();
         EngineHost.Advance(0.3f);
         Assert.Equal(new Vector3(5f, 2f, 3f), t.position);
+        Assert.True(t.rotation == Quaternion.Euler(30f, 90f, 0f));
         Assert.Equal(new Vector3(2f, 2f, 2f), t.localScale);
         Assert.Equal(0f, group.alpha);
         Assert.Equal(Color.red, image.color);

@@ -203,6 +203,7 @@ namespace BelteMex.Tween
 			if (Coroutine != null)
 				_script.StopCoroutine(Coroutine);
 
+			currentTween = null;
 			Coroutine = tweenCo();
 			script.StartCoroutine(Coroutine);
 			_script = script;
@@ -821,9 +822,10 @@ namespace BelteMex.Tween
 			StartAction += o =>
 			{
 				from = local ? target.localRotation : target.rotation;
-				to.x = flag.HasFlag(V3Flag.X) ? to.x : from.x;
-				to.y = flag.HasFlag(V3Flag.Y) ? to.y : from.y;
-				to.z = flag.HasFlag(V3Flag.Z) ? to.z : from.z;
+				to.x = flag.HasFlag(V3Flag.X) ? to.x : from.eulerAngles.x;
+				to.y = flag.HasFlag(V3Flag.Y) ? to.y : from.eulerAngles.y;
+				to.z = flag.HasFlag(V3Flag.Z) ? to.z : from.eulerAngles.z;
+				_to = Quaternion.Euler(to);
 			};
 			if (local)
 				UpdateAction += (o, t, s) => target.localRotation = Quaternion.SlerpUnclamped(from, _to, t);
@@ -1280,7 +1282,7 @@ namespace BelteMex.Tween
 				if (UpdateAction != null)
 					it = Run(this, start, end, twFunc, UpdateAction);
 				else
-					yield break;
+					it = Run(this, start, end, twFunc, delegate { });
 				while (it.MoveNext()) yield return it.Current;
 
 				if (Loop != LoopType.None)

@@ -107,7 +107,7 @@ namespace BelteMex.Tween
                 }
                 else
                 {
-                    yield break;
+                    yield return new WaitForSeconds(item.Time / TimeScale);
                 }
 				
             }
