@@ -316,4 +316,40 @@ public class CommandTests
         cmd.Invoke();
         Assert.Equal(0, cmd.GetInt("n"));
     }
+
+    [Fact]
+    public void Clone_OfASwitchGetsItsOwnCaseBodies()
+    {
+        InScene(() => NewCommand("Clone"));
+        cmd.AddVariable("kind", "a");
+        cmd.AddVariable("out", DataType.String);
+        var sw = Flow(OperationType.Switch, Var("kind"), null);
+        sw.SwitchItems["a"] = Block(Do(Set("out", Str("A"))));
+        var copy = (OperationNode)sw.Clone();
+        ((StatementListNode)copy.SwitchItems["a"]).Statements.Add(Do(Set("out", Str("copy"))));
+        sw.Invoke();
+        Assert.Equal("A", cmd.GetString("out"));
+        copy.Invoke();
+        Assert.Equal("copy", cmd.GetString("out"));
+    }
+
+    [Fact]
+    public void Invoke_StartsEachRunFreeOfABreakLeftByTheLastRun()
+    {
+        InScene(() => NewCommand("Rerun"));
+        cmd.AddVariable("i", DataType.Integer);
+        cmd.AddVariable("kind", "stop");
+        var sw = Flow(OperationType.Switch, Var("kind"), null);
+        sw.SwitchItems["stop"] = Ctl(ControlType.Break);
+        var root = Block(Do(Set("i", Int(0))),
+            Flow(OperationType.WhileLoop, Op(OperatorType.LessThan, Var("i"), Int(3)), Do(Set("i", Op(OperatorType.Addition, Var("i"), Int(1))))), sw);
+        root.ResetValidCheck();
+        root.Validate();
+        cmd.Root = root;
+        cmd.Invoke();
+        Assert.Equal(3, cmd.GetInt("i"));
+        cmd.SetVariable("i", 9);
+        cmd.Invoke();
+        Assert.Equal(3, cmd.GetInt("i"));
+    }
 }

@@ -154,7 +154,7 @@ namespace BelteMex.ProgramTool
         {
             foreach (T val in list)
             {
-                if (val.Equals(value))
+                if (object.Equals(val, value))
                 {
                     return true;
                 }

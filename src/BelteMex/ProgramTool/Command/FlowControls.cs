@@ -547,8 +547,8 @@ namespace BelteMex.ProgramTool.Command
         /// <summary>
         /// Condition is cloned without a null check, so Default or an assignment must have set it
         /// first. The body is deep-cloned. The else branch and the item name are carried over only
-        /// for the operation that uses them. Switch case bodies are added as the same instances the
-        /// source holds, so both nodes refer to one set of case statements.
+        /// for the operation that uses them. Switch case bodies are deep-cloned too, so the copy
+        /// shares no case statements with the source.
         /// </summary>
         public override StatementNode Clone()
         {
@@ -572,7 +572,7 @@ namespace BelteMex.ProgramTool.Command
             {
                 foreach (var item in SwitchItems)
                 {
-                    o.SwitchItems.Add(item.Key, item.Value);
+                    o.SwitchItems.Add(item.Key, item.Value.Clone());
                 }
             }
             if (operation == OperationType.ForEach)

@@ -1395,7 +1395,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void Invoke(float t, RunState state)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode val;
 			if (Variables.TryGetValue("t", out val) && val.DataType == DataType.Float)
 			{
@@ -1414,7 +1414,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void Invoke(string s)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode val;
 			if (Variables.TryGetValue("s", out val) && val.DataType == DataType.String)
 			{
@@ -1429,7 +1429,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void Invoke(bool b)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode val;
 			if (Variables.TryGetValue("b", out val) && val.DataType == DataType.Boolean)
 			{
@@ -1443,7 +1443,7 @@ namespace BelteMex.ProgramTool.Command
 
 		public void Invoke(int i)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode val;
 			if (Variables.TryGetValue("i", out val) && val.DataType == DataType.Integer)
 			{
@@ -1458,7 +1458,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void InvokeTarget(UnityEngine.Object Target)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode val;
 			if (Variables.TryGetValue("Target", out val) && val.DataType == DataType.Object)
 			{
@@ -1472,7 +1472,7 @@ namespace BelteMex.ProgramTool.Command
 
 		public void Invoke(float t)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode val;
 			if (Variables.TryGetValue("t", out val) && val.DataType == DataType.Float)
 			{
@@ -1487,7 +1487,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void Invoke(double num)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode val;
 			if (Variables.TryGetValue("t", out val) && val.DataType == DataType.Float)
 				val.SetValueWithoutCheck((float)num);
@@ -1504,7 +1504,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void InvokeV2(Vector2 val)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode varref;
 			if(Variables.TryGetValue("val", out varref))
 			{
@@ -1519,7 +1519,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void InvokeV3(Vector3 val)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode varref;
 			if (Variables.TryGetValue("val", out varref))
 			{
@@ -1534,7 +1534,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void InvokeV4(Vector4 val)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode varref;
 			if (Variables.TryGetValue("val", out varref))
 			{
@@ -1549,7 +1549,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void InvokeBaseEventData(UnityEngine.EventSystems.BaseEventData val)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode varref;
 			if (Variables.TryGetValue("val", out varref))
 			{
@@ -1564,7 +1564,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void InvokeValue(object val)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			DataNode varref;
 			if (Variables.TryGetValue("val", out varref))
 			{
@@ -1584,7 +1584,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void InvokeObject(object obj)
 		{
-			m_leaving = false;
+			m_leaving = m_breaking = m_continuing = false;
 			PushLocal("obj", obj);
 			if (Root.ValidChecked && Root.IsValid)
 			{
@@ -1625,7 +1625,7 @@ namespace BelteMex.ProgramTool.Command
 		[DoToLua]
 		public void Invoke()
 		{
-            m_leaving = false;
+            m_leaving = m_breaking = m_continuing = false;
 			if (Root.ValidChecked && Root.IsValid)
 			{
 				Root.Invoke();
