@@ -57,6 +57,11 @@ public class LibraryTests
         var missing = new DynamicEntry { CurrentComponent = target, TargetMethod = "Missing" };
         Assert.False(missing.IsEntrySet);
         Assert.Null(missing.Invoke());
+        // The game-object flag without a component leaves an entry unset too.
+        var noComponent = new ActionEntry { UseGameObject = true, TargetMethod = "SetActive" };
+        noComponent.Invoke();
+        Assert.False(noComponent.IsEntrySet);
+        Assert.Null(new DynamicEntry { UseGameObject = true, TargetMethod = "SetActive" }.Invoke(true));
     }
 
     [Fact]
@@ -84,6 +89,10 @@ public class LibraryTests
             }
         };
         Assert.Equal(3f, mul.Invoke());
+        // A stored signature that no longer matches a method calls nothing.
+        mul.MethodInfo = "Single Scale(Int32, Int32)";
+        mul.reset();
+        Assert.Null(mul.Invoke());
         var pass = new MethodCommand
         {
             CurrentComponent = target, TargetMethod = "Pass", MethodInfo = "T Pass[T](T)", IsGenericTypeMaked = true,

@@ -292,7 +292,7 @@ namespace BelteMex.PropertyDrawerLib
                         obj = CurrentComponent;
                     }
 
-                    return mi.Invoke(obj, invokeParams);
+                    return mi != null ? mi.Invoke(obj, invokeParams) : null;
                 }
             }
             return null;

@@ -28,8 +28,8 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
 
         public override void init()
         {
-            Type tp = current.GetType();
-            MethodInfo[] methods = tp.GetMethods(BindingFlags.Public | BindingFlags.Instance);
+            Type tp = current != null ? current.GetType() : null;
+            MethodInfo[] methods = tp != null ? tp.GetMethods(BindingFlags.Public | BindingFlags.Instance) : new MethodInfo[0];
 
             method = null;
             for (int i = 0; i < methods.Length; i++)

@@ -31,7 +31,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
         {
             get
             {
-                return UseGameObject ? CurrentComponent.gameObject : (UnityEngine.Object)CurrentComponent;
+                return UseGameObject && CurrentComponent != null ? CurrentComponent.gameObject : (UnityEngine.Object)CurrentComponent;
             }
         }
 

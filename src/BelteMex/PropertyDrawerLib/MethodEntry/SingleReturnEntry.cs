@@ -119,6 +119,10 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
                     return default(Vector2);
                 case ArgType.Vector3:
                     return default(Vector3);
+                case ArgType.Vector4:
+                    return default(Vector4);
+                case ArgType.Color:
+                    return default(Color);
                 default:
                     return null;
             }
