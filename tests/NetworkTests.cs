@@ -413,6 +413,34 @@ public class NetworkTests : IDisposable
         Assert.Equal((1, 11, "hey"), (back.Skipped, back.Hidden, back.Shout));
     }
 
+    public enum Tint { Red, Green, Blue }
+
+    public class Typed
+    {
+        public Tint Color;
+        public ushort Port;
+        public int? Count;
+        public Dictionary<int, string> ById;
+        public Dictionary<Tint, int> ByTint;
+        public List<string> Names;
+        public Inner[] Parts;
+    }
+
+    [Fact]
+    public void SerializerRoundTripsEnumsUShortsNullablesKeyedDictionariesAndNullElements()
+    {
+        var typed = new Typed
+        {
+            Color = Tint.Blue, Port = 8080, Count = 5, ById = new Dictionary<int, string> { { 3, "c" } },
+            ByTint = new Dictionary<Tint, int> { { Tint.Green, 1 } }, Names = new List<string> { "a", null }, Parts = new Inner[] { null },
+        };
+
+        string text = JsonObjectSerializer.Serialize(typed).ToString();
+
+        Assert.Equal("{\"Color\":2,\"Port\":8080,\"Count\":5,\"ById\":{\"3\":\"c\"},\"ByTint\":{\"Green\":1},\"Names\":[\"a\",null],\"Parts\":[null]}", text);
+        Assert.Equal(text, JsonObjectSerializer.Serialize(JsonObjectSerializer.Deserialize<Typed>(JSON.Parse(text))).ToString());
+    }
+
     [Fact]
     public void DeserializeKeepsDefaultsForMissingAndNullMembers()
     {

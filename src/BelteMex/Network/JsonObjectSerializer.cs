@@ -231,9 +231,10 @@ namespace BelteMex.Network
         static System.Collections.IDictionary deserializeDic(JSONClass jc, Type type)
         {
             var dicData = Activator.CreateInstance(type) as System.Collections.IDictionary;
-            Type valueType;
+            Type keyType, valueType;
             if (type.IsGenericType)
             {
+                keyType = type.GetGenericArguments()[0];
                 valueType = type.GetGenericArguments()[1];
             }
             else
@@ -243,7 +244,7 @@ namespace BelteMex.Network
 
             foreach (var pair in jc)
             {
-                dicData.Add(pair.Key, Deserialize(pair.Value, valueType));
+                dicData.Add(keyType.IsEnum ? Enum.Parse(keyType, pair.Key) : Deserialize(pair.Key, keyType), Deserialize(pair.Value, valueType));
             }
             return dicData;
         }
@@ -271,6 +272,7 @@ namespace BelteMex.Network
                     return new JSONData((float)model);
                 case TypeCode.Byte:
                 case TypeCode.Int16:
+                case TypeCode.UInt16:
                 case TypeCode.SByte:
                 case TypeCode.Int32:
                     return new JSONData(System.Convert.ToInt32(model));
@@ -306,6 +308,11 @@ namespace BelteMex.Network
         }
         public static object Deserialize(JSONNode data, Type type)
         {
+            if (data.Tag == JSONBinaryTag.NullValue && (!type.IsValueType || Nullable.GetUnderlyingType(type) != null))
+            {
+                return null;
+            }
+            type = Nullable.GetUnderlyingType(type) ?? type;
             switch (Type.GetTypeCode(type))
             {
                 case TypeCode.Boolean:
@@ -329,9 +336,10 @@ namespace BelteMex.Network
                     return data.AsFloat;
                 case TypeCode.Byte:
                 case TypeCode.Int16:
+                case TypeCode.UInt16:
                 case TypeCode.SByte:
                 case TypeCode.Int32:
-                    return System.Convert.ChangeType(data.AsInt, type);
+                    return type.IsEnum ? Enum.ToObject(type, data.AsInt) : System.Convert.ChangeType(data.AsInt, type);
                 case TypeCode.Int64:
                     return long.Parse(data.Value);
                 case TypeCode.UInt64:
