@@ -111,6 +111,16 @@ public class LibraryTests
         Assert.True(AppUtility.VersionCompare("1.2", "1.3") < 0);
         Assert.Equal(0, AppUtility.VersionCompare("2.0.1", "2.0.1"));
         Assert.True(AppUtility.VersionCompare("1.b", "1.a") > 0);
+        Assert.True(AppUtility.VersionCompare("1.0", "1.0.1") < 0);
+        Assert.True(AppUtility.VersionCompare("2.1.0.3", "2.1") > 0);
+    }
+
+    [Fact]
+    public void ExecuteProcess_returns_the_first_line_of_a_long_output()
+    {
+        var run = System.Threading.Tasks.Task.Run(() => AppUtility.ExecuteProcess("seq", "200000"));
+        Assert.True(run.Wait(TimeSpan.FromSeconds(20)));
+        Assert.Equal("1", run.Result);
     }
 
     [Fact]

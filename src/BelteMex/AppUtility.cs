@@ -39,7 +39,7 @@ namespace BelteMex
 				isAppExist = true;
 			}
 
-			if (isAppExist)
+			if (isAppExist || launchObject == null)
 				return false;
 
 			obj.Call("startActivity", launchObject);
@@ -65,6 +65,8 @@ namespace BelteMex
 			switch (Application.platform)
 			{
 				case RuntimePlatform.WindowsEditor:
+				case RuntimePlatform.OSXEditor:
+				case RuntimePlatform.LinuxEditor:
 					return (useWWW ? "file://" : string.Empty) + GetParentFolder(Application.dataPath).Replace("\\", "/") + "/Content";
 				case RuntimePlatform.WebGLPlayer:
 					return Application.dataPath;
@@ -147,7 +149,7 @@ namespace BelteMex
 				return v;
 			}
 
-			return 0;
+			return arrVer1.Length.CompareTo(arrVer2.Length);
 		}
 
 		[DoToLua]
@@ -549,7 +551,9 @@ namespace BelteMex
 
 			john.Start();
 			var x = john.StandardOutput.ReadLine();
+			john.StandardOutput.ReadToEnd();
 			john.WaitForExit();
+			john.Dispose();
 
 			return x;
 		}

@@ -59,7 +59,7 @@ namespace UnityEngine
 	public enum RuntimePlatform
 	{
 		OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, WindowsWebPlayer, WindowsEditor, IPhonePlayer, Android,
-		LinuxPlayer, WebGLPlayer, WP8Player, BlackBerryPlayer, SamsungTVPlayer, tvOS
+		LinuxPlayer, WebGLPlayer, WP8Player, BlackBerryPlayer, SamsungTVPlayer, tvOS, LinuxEditor
 	}
 
 	public static class Application
