@@ -157,6 +157,16 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
+    public void DeleteReadsTheReply()
+    {
+        Op("/Hello", Json_HTTP_METHOD.DELETE).JsonObjectRequest(4, 4, new JSONClass());
+        Wait();
+
+        Assert.Equal("DELETE", server.LastRequest.Method);
+        Assert.Equal("Hello, guest", ((WebResponseJsonObject)Assert.Single(responses))["message"].Value);
+    }
+
+    [Fact]
     public void SilentServerTimesOut()
     {
         var silent = new TcpListener(IPAddress.Loopback, 0);

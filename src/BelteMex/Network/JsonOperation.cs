@@ -376,9 +376,10 @@ namespace BelteMex.Network
                 string enc_or_token = (encrypted) ? Common.Cryptography.AES.Encrypt(jsonstr, aesCfg) : jsonstr;
                 return (do_escape) ? WWW.EscapeURL(enc_or_token) : enc_or_token;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                return string.Empty;
+                OnError.Invoke(JsonOperation_ErrorCode.IncorrectInputData, e.Message, null, data);
+                return null;
             }
         }
 
@@ -412,7 +413,9 @@ namespace BelteMex.Network
                         if (QUERY)
                         {
                             string query = ToToken(true, data, true, QueryEncrypted);
-                            add = "?" + tokeName + "=" + query;
+                            if (query == null)
+                                yield break;
+                            add = "?" + QUERY_TokenName + "=" + query;
                         }
                     }
                     break;
@@ -461,6 +464,8 @@ namespace BelteMex.Network
                         case Json_POST_Mode.ByToken:
                             {
                                 string post = ToToken(false, data, false, Encrypted);
+                                if (post == null)
+                                    yield break;
                                 WWWForm wwwForm = new WWWForm();
                                 wwwForm.AddField(tokeName, post);
                                 web = UnityWebRequest.Post(uri, wwwForm);
@@ -488,6 +493,8 @@ namespace BelteMex.Network
                         case Json_POST_Mode.ByRawData:
                             {
                                 string post = ToToken(false, data, false, Encrypted);
+                                if (post == null)
+                                    yield break;
                                 if (Encrypted)
                                 {
                                     if (AddQuotationWhenByRawDataAndEncrypted)
@@ -514,6 +521,8 @@ namespace BelteMex.Network
                 case Json_HTTP_METHOD.PUT:
                     {
                         string post = ToToken(false, data, false, Encrypted);
+                        if (post == null)
+                            yield break;
                         if (Encrypted)
                         {
                             if (AddQuotationWhenByRawDataAndEncrypted)
@@ -529,6 +538,7 @@ namespace BelteMex.Network
                     break;
                 case Json_HTTP_METHOD.DELETE:
                     web = UnityWebRequest.Delete(uri);
+                    web.downloadHandler = new DownloadHandlerBuffer();
                     break;
             }
             foreach (KeyValuePair<string, string> kpair in data.Headers)
@@ -605,6 +615,7 @@ namespace BelteMex.Network
             if (!string.IsNullOrEmpty(web.error))
             {
                 OnError.Invoke(JsonOperation_ErrorCode.WebError, web.error, responseHeaders, data);
+                web.Dispose();
                 yield break;
             }
             if (METHOD != Json_HTTP_METHOD.HEAD)
@@ -614,6 +625,7 @@ namespace BelteMex.Network
                 else
                 	responseToken = web.downloadHandler.text;
             }
+            web.Dispose();
             WebResponseData response = (binaryResponse)
                 ? ConvertBytes(reponseEncrypted, bytesData, data.ResponseID, responseHeaders)
                 : FromToken(reponseEncrypted, responseToken, data.ResponseID, responseHeaders);
