@@ -2,8 +2,7 @@
  * Runs the loading screen. A 2-second tween fills the progress bar and sets barok when done. On
  * Android builds whose data path contains ".obb", CheckSetUp copies each image-target file from
  * StreamingAssets to persistent storage, waits 3 s and for the bar, then opens the Main scene. On
- * other platforms Main opens as soon as the bar finishes. On Android the scene is only opened
- * through CheckSetUp.
+ * other platforms, and on Android without ".obb", Main opens as soon as the bar finishes.
  */
 using System;
 using System.Collections;
@@ -46,6 +45,10 @@ public class ARFix : MonoBehaviour
                     StartCoroutine(CheckSetUp());
                     obbisok = true;
                 }
+            }
+            else if (!loading && barok)
+            {
+                StartApp();
             }
         }
         else
@@ -98,6 +101,7 @@ public class ARFix : MonoBehaviour
             {
                 Debug.Log("Error unpacking:" + unpackerWWW.error + " path: " + unpackerWWW.url);
                 debug.text = "Error unpacking:" + unpackerWWW.error + " path: " + unpackerWWW.url;
+                unpackerWWW.Dispose();
                 // A failed file is reported in the debug text and skipped, and CheckSetUp still
                 // goes on to the next path and the scene load.
                 yield break;
@@ -109,6 +113,7 @@ public class ARFix : MonoBehaviour
                 Directory.CreateDirectory(Path.GetDirectoryName(Application.persistentDataPath + "/" + sapath));
             }
             File.WriteAllBytes(Application.persistentDataPath + "/" + sapath, unpackerWWW.bytes);
+            unpackerWWW.Dispose();
         }
         yield return 0;
     }

@@ -92,13 +92,13 @@ public class MenuSceneTests : SceneTest
     }
 
     [Fact]
-    public void On_Android_without_an_obb_Boot_never_opens_Main()
+    public void On_Android_without_an_obb_Main_opens_once_the_bar_is_full()
     {
         EngineHost.Platform = RuntimePlatform.Android;
         EngineHost.LoadScene("Boot");
-        EngineHost.Advance(5f);
-        Assert.Equal("Boot", EngineHost.ActiveScene);
-        Assert.Equal("100%", Get<Text>("LoadText").text);
+        WaitForMain();
+        Assert.InRange(Time.time, 2f, 2.1f);
+        Assert.False(File.Exists(DataSet(Application.persistentDataPath, ".dat")));
     }
 
     // ---- job 2 ----
