@@ -2,8 +2,8 @@
  * Runs the first AR target's presentation. While the target is not found, it pulses the focus
  * marker and, on a stationary touch, switches the active camera to continuous autofocus. The found
  * handler hides the marker, shows the scene and drops the image card from height 10 to 0 over one
- * second. Found is set only when that drop completes. The lost handler hides the scene and brings
- * the marker back.
+ * second. Found is set only when that drop completes. The lost handler stops the drop, hides the
+ * scene and brings the marker back.
  */
 using UnityEngine;
 using DG.Tweening;
@@ -40,6 +40,7 @@ public class Main : MonoBehaviour {
     public void TrackLost()
     {
         Scence.SetActive(false);
+        Imagecard.DOKill();
         Found = false;
         Focusimage.parent.gameObject.SetActive(true);
     }

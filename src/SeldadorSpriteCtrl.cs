@@ -112,6 +112,7 @@ public class SeldadorSpriteCtrl : MonoBehaviour
         else if (CtrlType == SeldadorSpriteCtrlType.KSCT_SCALE)
         {
             float CurScale = 0f;
+            runtime += Time.fixedDeltaTime;
      
             if (runtime > 0)
             {

@@ -75,6 +75,15 @@ public class CardSceneTests : SceneTest
         Track(Status.NOT_FOUND);
         Assert.False(scence.activeSelf);
         Assert.True(prompt.activeSelf);
+
+        // Lost during the drop: the drop stops, and the next find drops the card again.
+        Track(Status.TRACKED);
+        EngineHost.Advance(0.5f);
+        Track(Status.NOT_FOUND);
+        EngineHost.Advance(1f);
+        Track(Status.TRACKED);
+        Assert.True(scence.activeSelf);
+        Assert.Equal(10, card.position.y, 3);
     }
 
     // Job 5: the marker pulses until the drop has completed, and again after a loss.
@@ -315,6 +324,12 @@ public class CardSceneTests : SceneTest
         ctrl.scaleX = false;
         EngineHost.Advance(0.05f);
         Assert.Equal(new Vector3(-30, 30, 30), T("Sprite").localScale);
+
+        // The scale type takes runtime / time, clamped to MaxScale 2, off the flagged axes.
+        ctrl.CtrlType = SeldadorSpriteCtrlType.KSCT_SCALE;
+        ctrl.ReSet();
+        EngineHost.Advance(0.5f);
+        Assert.Equal(new Vector3(-30, 28, 28), T("Sprite").localScale);
     }
 
     // Job 13: the billboard.
