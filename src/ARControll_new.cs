@@ -220,6 +220,11 @@ public class ARControll_new : MonoBehaviour
         int ID = id + 1;
         ARmove = false;
         Camove = false;
+        if (CH != null)
+        {
+            StopCoroutine(CH);
+            CH = null;
+        }
         if (tp2 != null)
         {
             if (tp2.IsPlaying)

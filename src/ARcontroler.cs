@@ -509,7 +509,7 @@ public class ARcontroler : MonoBehaviour {
             audiosound.volume = 0;
             audiosound.Stop();
             audiosound.clip = null;
-            BGMset.DOFade(0.05f, 1f);
+            BGMset.DOFade(0.3f, 1f);
         }
         uichange.cover.blocksRaycasts = true;
         tween = BelteMex.Tween.TweenParameter.NewTween(this, string.Empty, 1.2f, (o, t, s) =>

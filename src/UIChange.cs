@@ -20,8 +20,7 @@ public class UIChange : MonoBehaviour
     public UIElement[] UIList;
     public CanvasGroup cover;
     /// <summary>
-    /// Updated only when a fade-out completes, so a change made mid-transition still compares
-    /// against the previous panel, and a killed sequence never runs its end event.
+    /// Updated only when a fade-out completes, so a killed sequence never runs its end event.
     /// </summary>
     int oldID = 0;
     Sequence mySequence;
@@ -43,8 +42,8 @@ public class UIChange : MonoBehaviour
     }
     public void Change(int ID)
     {        
-        // Asking for the current panel does nothing.
-        if (oldID != ID)
+        // Asking for the current panel does nothing, unless a change is still running.
+        if (oldID != ID || mySequence.IsActive())
         {
             UIList[ID].Scene.gameObject.SetActive(true);
             UIList[ID].StartEvent.Invoke();

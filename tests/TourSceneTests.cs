@@ -80,6 +80,15 @@ public class TourSceneTests : SceneTest
         Assert.False(Go("GuideBird").activeSelf);
         Assert.Equal((1f, 0f), (menu.alpha, arPanel.alpha));
         Assert.True(menu.blocksRaycasts);
+
+        // Back to the menu while the change to panel 1 still runs: the menu is shown.
+        Get<UIChange>("UIChange").Change(1);
+        EngineHost.Advance(0.3f);
+        Get<UIChange>("UIChange").Change(0);
+        EngineHost.Advance(1.1f);
+        Assert.Equal((1f, 0f), (menu.alpha, arPanel.alpha));
+        Assert.True(menu.blocksRaycasts);
+        Assert.False(arPanel.blocksRaycasts);
     }
 
     [Fact]
@@ -166,6 +175,7 @@ public class TourSceneTests : SceneTest
         EngineHost.Advance(1f);
         Assert.Equal(1f, Get<CanvasGroup>("ShotButton").alpha, 3);
         Assert.False(Get<CanvasGroup>("Cover").blocksRaycasts);
+        Assert.Equal(0.3f, Get<AudioSource>("Music").volume, 2);
     }
 
     [Fact]

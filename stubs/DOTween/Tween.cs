@@ -28,6 +28,9 @@ namespace DG.Tweening
 		// The current total length, loops included.
 		public float Duration() { return FullDuration; }
 
+		// False once the tween is killed or has completed.
+		public bool IsActive() { return DOTween.active.Contains(this); }
+
 		// Stops the tween (a sequence with its nested tweens) without any callback.
 		public void Kill()
 		{
