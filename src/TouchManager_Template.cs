@@ -1,7 +1,7 @@
 /*
  * Drives a tracked model from touch input: one finger turns it, two fingers drag it and
  * pinch-scale it, and marker events reset it. Reset(true) starts a coroutine that waits until
- * every finger is lifted before setting op. FixedUpdate runs the touch handler only while op is
+ * every finger is lifted before setting op. Update runs the touch handler only while op is
  * set. Rotation is stored as target angles in XAngle and YAngle, and each call to Calculate eases
  * the shown angles toward them, so the model only catches up while input keeps calling it. Lost
  * moves the model to the spare parent, and Reset returns it to the original parent in its starting
@@ -105,8 +105,8 @@ public class TouchManager_Template : MonoBehaviour
 
     /// <summary>
     /// Always restores the start pose under parents[0], but sets ARfound only when opening. op
-    /// changes only when it differs from open: closing stops any pending coroutine and clears op at
-    /// once, while opening sets op later through Awaketouch.
+    /// changes only when it differs from open or a coroutine is pending: closing stops any pending
+    /// coroutine and clears op at once, while opening sets op later through Awaketouch.
     /// </summary>
     public void Reset(bool open)
     {
@@ -123,7 +123,7 @@ public class TouchManager_Template : MonoBehaviour
             Stationcode.AniCheck();
         }
 
-        if (op != open)
+        if (op != open || AT != null)
         {
             //close
             if (!open)
@@ -166,10 +166,9 @@ public class TouchManager_Template : MonoBehaviour
 
     public bool _op { get { return op; } set { op = value; } }
     /// <summary>
-    /// Touch is polled at the fixed step, which matches the Time.fixedDeltaTime used in the zoom
-    /// lerp.
+    /// Touch is polled once a frame, so no Began or Ended phase is missed or seen twice.
     /// </summary>
-    private void FixedUpdate()
+    private void Update()
     {
         if (op)
         {

@@ -190,8 +190,12 @@ public class StationSceneTests : SceneTest
 		Track(TrackableBehaviour.Status.TRACKED);
 		Track(TrackableBehaviour.Status.NOT_FOUND);
 		Assert.Same(Go("StationTarget").transform, Model.parent);
-
+		// Closed while it waits: the finger's lift no longer turns it on.
+		Manager.Reset(false);
 		EngineHost.SetTouches();
+		EngineHost.Advance(0.05f);
+		Assert.False(Manager.op);
+
 		Track(TrackableBehaviour.Status.TRACKED);
 		EngineHost.Advance(0.05f);
 		Assert.True(Manager.op);
@@ -210,6 +214,28 @@ public class StationSceneTests : SceneTest
 			EngineHost.Advance(0.02f);
 		}
 		Assert.InRange(Model.localScale.x, 1.4f, 1.5f);
+	}
+
+	[Fact]
+	public void Spreading_pinches_never_shrink_the_model_on_whatever_frame_the_fingers_land_or_lift()
+	{
+		Track(TrackableBehaviour.Status.TRACKED);
+		EngineHost.Advance(0.05f);
+		EngineHost.SetMouse(new Vector3(960, 540, 0), false);
+		float last = Model.localScale.x;
+		// Five frames a pinch: over six pinches its first and last frames meet every frame of the fixed-step cycle.
+		for (int i = 0; i < 6; i++)
+		{
+			for (int k = 0; k < 5; k++)
+			{
+				TouchPhase phase = k == 0 ? TouchPhase.Began : k == 4 ? TouchPhase.Ended : TouchPhase.Moved;
+				int s = Math.Min(k, 3) * 10;
+				EngineHost.SetTouches(Finger(0, phase, 900 - s, 540), Finger(1, phase, 1020 + s, 540));
+				EngineHost.Frame();
+			}
+			Assert.True(Model.localScale.x >= last, "pinch " + i + " shrank the model");
+			last = Model.localScale.x;
+		}
 	}
 
 	[Fact]
