@@ -32,8 +32,6 @@ public class PreviewCapture : MonoBehaviour
     void Start()
     {
         snapShot = FindObjectOfType<CaptureAndSave>();
-        CaptureAndSaveEventListener.onSuccess += new CaptureAndSaveEventListener.OnSuccess(OnSuccess);
-        CaptureAndSaveEventListener.onError += new CaptureAndSaveEventListener.OnError(OnError);
     }
     void Update()
     {

@@ -174,6 +174,12 @@ public class BuildingSceneTests : SceneTest
 		EngineHost.Advance(0.6f);
 		Assert.False(Go("NameWindow").activeSelf);
 		Near(Vector3.zero, Go("Windows").transform.localScale);
+
+		// Disabled, it hears no more of the plug-in's results.
+		string saved = capture.path;
+		capture.enabled = false;
+		Get<CaptureAndSave>("CaptureAndSave").CaptureAndSaveAtPath(Path.Combine(Application.persistentDataPath, "other.jpg"), ImageType.JPG);
+		Assert.Equal(saved, capture.path);
 	}
 
 	[Fact]
