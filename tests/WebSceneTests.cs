@@ -166,4 +166,16 @@ public class WebSceneTests : SceneTest
         Assert.Contains("{\"result\":\"success\",\"files\":[\"answer.txt\"]}", reports);
         Assert.Equal("42", File.ReadAllText(Path.Combine(server.DataDir, "answers", "p1", "t1", "s1_Ann", "answer.txt")));
     }
+
+    // The requests' cipher reads back the whole message it wrote, the random IV in front skipped.
+    [Fact]
+    public void AES_reads_back_the_whole_message_it_wrote()
+    {
+        Common.Cryptography.AES.AESConfig config = new Common.Cryptography.AES.AESConfig();
+        config.UseConfig1("0123456789abcdef0123456789abcdef");
+        config.BlockSize = 128;
+        config.Mode = System.Security.Cryptography.CipherMode.CBC;
+        string json = "{\"result\":\"success\",\"message\":\"Hello, ann\"}";
+        Assert.Equal(json, Common.Cryptography.AES.Decrypt(Common.Cryptography.AES.Encrypt(json, config), config));
+    }
 }

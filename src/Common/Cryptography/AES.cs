@@ -210,10 +210,10 @@ namespace Common.Cryptography
                         {
                             if (config.RandomIV)
                             {
-                                cryptoStream.Read(new byte[(keySizeInBytes)], 0, keySizeInBytes);
+                                memoryStream.Position = symmetricKey.IV.Length;
                             }
 
-                            int decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                            int decryptedByteCount = cryptoStream.ReadAtLeast(plainTextBytes, plainTextBytes.Length, false);
                             return decryptedByteCount;
                         }
                     }
