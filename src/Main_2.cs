@@ -29,7 +29,7 @@ public class Main_2 : MonoBehaviour {
     public GameObject Land;
     public TouchControl2 touch;
     public Scrollbar scrollbar;
-    bool op  = true;
+    bool op  = ScenesLight;
     bool Found;
     /// <summary>
     /// The AR panel's starting x position, restored whenever tracking is lost.

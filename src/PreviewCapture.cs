@@ -226,6 +226,7 @@ public class PreviewCapture : MonoBehaviour
         tp.FinalAction = delegate (TweenParameterBase x)
         {
             // Clearing tex makes the next capture's wait loop hold until a fresh texture arrives.
+            Destroy(tex);
             tex = null;
             for (int i = 1; i < Shothing.Length; i++)
             {
