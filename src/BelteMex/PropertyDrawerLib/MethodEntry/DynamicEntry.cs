@@ -28,8 +28,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
 
         public override void init()
         {
-            Type tp = current != null ? current.GetType() : null;
-            MethodInfo[] methods = tp != null ? tp.GetMethods(BindingFlags.Public | BindingFlags.Instance) : new MethodInfo[0];
+            MethodInfo[] methods = current != null ? current.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance) : new MethodInfo[0];
 
             method = null;
             for (int i = 0; i < methods.Length; i++)
