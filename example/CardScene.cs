@@ -68,7 +68,7 @@ public static class CardScene
 		viewer.scalemax = 2;
 		viewer.ARscene = true;
 
-		// The inspector's persistent calls (§0.5).
+		// The inspector's persistent calls.
 		JTDefaultTrackableEventHandler relay = target.GetComponent<JTDefaultTrackableEventHandler>();
 		relay.Found.AddListener(main.TrackableFound);
 		relay.Found.AddListener(() => viewer.ARFoundControl(true));
