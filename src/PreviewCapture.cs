@@ -43,13 +43,13 @@ public class PreviewCapture : MonoBehaviour
         CaptureAndSaveEventListener.onSuccess += new CaptureAndSaveEventListener.OnSuccess(OnSuccess);
         // OnScreenShot is added to the plugin's screenshot delegate so that a captured texture
         // ends up in tex.
-        CaptureAndSaveEventListener.onScreenShotInvoker = (CaptureAndSaveEventListener.OnScreenShot)System.Delegate.Combine(CaptureAndSaveEventListener.onScreenShotInvoker, new CaptureAndSaveEventListener.OnScreenShot(OnScreenShot));
+        CaptureAndSaveEventListener.onScreenShotInvoker += new CaptureAndSaveEventListener.OnScreenShot(OnScreenShot);
     }
     void OnDisable()
     {
         CaptureAndSaveEventListener.onError -= new CaptureAndSaveEventListener.OnError(OnError);
         CaptureAndSaveEventListener.onSuccess -= new CaptureAndSaveEventListener.OnSuccess(OnSuccess);
-        CaptureAndSaveEventListener.onScreenShotInvoker = (CaptureAndSaveEventListener.OnScreenShot)System.Delegate.Remove(CaptureAndSaveEventListener.onScreenShotInvoker, new CaptureAndSaveEventListener.OnScreenShot(OnScreenShot));
+        CaptureAndSaveEventListener.onScreenShotInvoker -= new CaptureAndSaveEventListener.OnScreenShot(OnScreenShot);
     }
     void OnError(string error)
     {
