@@ -140,7 +140,7 @@ public class ARFix : MonoBehaviour
     /// </summary>
     private void SetLoadingPercentage(int value)
     {
-        Bar.fillAmount = ((float)value) / 100.0f;
+        Bar.fillAmount = value / 100.0f;
         loadText.text = value.ToString() + "%";
     }
 }
