@@ -356,10 +356,8 @@ public class ARcontroler : MonoBehaviour {
         StartCoroutine(Bg);
     }
     IEnumerator Bg;
-	IEnumerator BirdToposition(int idd)
+	IEnumerator BirdToposition(int ID)
     {
-        int ID;
-        ID = idd;
         Notrount = true;
         // Kills tweens still running on the bird, so an interrupted flight does not fight the new
         // path.
