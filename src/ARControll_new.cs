@@ -134,7 +134,7 @@ public class ARControll_new : MonoBehaviour
         }
         else
         {
-            int a = id + 1;
+            int ID = id + 1;
             ARmove = false;
             Camove = false;
             if (CH != null)
@@ -142,7 +142,7 @@ public class ARControll_new : MonoBehaviour
                 StopCoroutine(CH);
                 CH = null;
             }
-            CH = Change(a, times);
+            CH = Change(ID, times);
             StartCoroutine(CH);
         }
     }
@@ -390,8 +390,8 @@ public class ARControll_new : MonoBehaviour
     {
         Sc = slide.value * scallSpeed;
         Sc = Mathf.Clamp(Sc, scalemin, scalemax);
-        float Delay = Mathf.Lerp(Imagetargetpar.localPosition.y, -Sc, 0.1f);
-        Imagetargetpar.localPosition = new Vector3(0, Delay, 0);
+        float y = Mathf.Lerp(Imagetargetpar.localPosition.y, -Sc, 0.1f);
+        Imagetargetpar.localPosition = new Vector3(0, y, 0);
     }
     /// <summary>
     /// 移动端控制镜头
