@@ -294,7 +294,7 @@ public class TouchManager_Template : MonoBehaviour
             if (touchZero.phase == TouchPhase.Began || touchOne.phase == TouchPhase.Began)
             {
                 _TouchBegan = GetPointCenter(touchZero.position, touchOne.position);
-                Ray Return = cam.ScreenPointToRay(_TouchBegan);
+                Ray ray = cam.ScreenPointToRay(_TouchBegan);
 
                 // Records the model's screen depth and its offset from the world point under
                 // Input.mousePosition at that depth, so the drag keeps the model where it was
