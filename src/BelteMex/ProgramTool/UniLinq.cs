@@ -51,7 +51,7 @@ namespace BelteMex.ProgramTool
             return res.ToArray();
         }
 
-        public static IEnumerable<T> OrdeyBy<T, T2>(
+        public static IEnumerable<T> OrderBy<T, T2>(
             this IEnumerable<T> list,
             Func<T, T2> selectFunc)where T2:IComparable
         {
