@@ -63,7 +63,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Action Enrty
+        public Action Entry
         {
             get
             {
@@ -139,7 +139,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Action<T1> Enrty
+        public Action<T1> Entry
         {
             get
             {
@@ -215,7 +215,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Action<T1, T2> Enrty
+        public Action<T1, T2> Entry
         {
             get
             {
@@ -291,7 +291,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Action<T1, T2, T3> Enrty
+        public Action<T1, T2, T3> Entry
         {
             get
             {
@@ -367,7 +367,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Action<T1, T2, T3, T4> Enrty
+        public Action<T1, T2, T3, T4> Entry
         {
             get
             {

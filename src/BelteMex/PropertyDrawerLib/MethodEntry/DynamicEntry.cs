@@ -99,7 +99,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public MethodInfo Enrty
+        public MethodInfo Entry
         {
             get
             {

@@ -61,7 +61,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Func<Ret> Enrty
+        public Func<Ret> Entry
         {
             get
             {
@@ -136,7 +136,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Func<T1, Ret> Enrty
+        public Func<T1, Ret> Entry
         {
             get
             {
@@ -210,7 +210,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Func<T1, T2, Ret> Enrty
+        public Func<T1, T2, Ret> Entry
         {
             get
             {
@@ -284,7 +284,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Func<T1, T2, T3, Ret> Enrty
+        public Func<T1, T2, T3, Ret> Entry
         {
             get
             {
@@ -358,7 +358,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Func<T1, T2, T3, T4, Ret> Enrty
+        public Func<T1, T2, T3, T4, Ret> Entry
         {
             get
             {

@@ -140,7 +140,7 @@ namespace BelteMex.PropertyDrawerLib.MethodEntry
             }
         }
 
-        public Delegate Enrty
+        public Delegate Entry
         {
             get
             {
