@@ -195,8 +195,8 @@ namespace BelteMex.ProgramTool.Command
             {
                 this.GenericTypes.Clear();
                 this.Parameters.Clear();
-                Type[] gareg = Type.GetGenericArguments();
-                for (int i = 0; i < gareg.Length; i++)
+                Type[] genericArgs = Type.GetGenericArguments();
+                for (int i = 0; i < genericArgs.Length; i++)
                 {
                     this.GenericTypes.Add(null);
                 }

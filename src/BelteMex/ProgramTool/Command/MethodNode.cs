@@ -184,8 +184,8 @@ namespace BelteMex.ProgramTool.Command
                     {
                         this.ReturnType = this.method.ReturnType;
                     }
-                    Type[] gareg = this.method.GetGenericArguments();
-                    for (int i = 0; i < gareg.Length; i++)
+                    Type[] genericArgs = this.method.GetGenericArguments();
+                    for (int i = 0; i < genericArgs.Length; i++)
                     {
                         this.GenericTypes.Add(null);
                     }
@@ -229,12 +229,12 @@ namespace BelteMex.ProgramTool.Command
                     }
                     return result;
                 }
-                object ret = this.Object.Invoke();
+                object target = this.Object.Invoke();
                 for (int i = 0; i < this.paramList.Length; i++)
                 {
                     paramList[i] = Parameters[i].Invoke();
                 }
-                return this.method.Invoke(ret, paramList);
+                return this.method.Invoke(target, paramList);
             }
             return null;
         }
