@@ -424,8 +424,8 @@ namespace BelteMex.ProgramTool.Command
                 case OperationType.ForEach:
                     // The sequence is enumerated directly, so a string condition iterates its
                     // characters one by one.
-                    var eee = (System.Collections.IEnumerable) Condition.Invoke();
-                    foreach (var item in eee)
+                    var items = (System.Collections.IEnumerable) Condition.Invoke();
+                    foreach (var item in items)
                     {
                         // Each item is pushed as a local before the body runs and popped right
                         // after it, so the local is removed even when the body breaks or leaves.
@@ -689,7 +689,7 @@ namespace BelteMex.ProgramTool.Command
                     Value = null;
                     break;
                 case DataType.Integer:
-                    Value = (int) 0;
+                    Value = 0;
                     break;
                 case DataType.String:
                     Value = string.Empty;
