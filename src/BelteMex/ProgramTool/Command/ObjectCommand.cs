@@ -69,16 +69,16 @@ namespace BelteMex.ProgramTool.Command
 
 		private CommandRef SerializeNode(CommandNode node)
 		{
-			CommandRef mewRef = new CommandRef();
-			mewRef.Type = node.NodeType;
-			switch (mewRef.Type)
+			CommandRef newRef = new CommandRef();
+			newRef.Type = node.NodeType;
+			switch (newRef.Type)
 			{
 			case RefType.Data:
 				var data = node as DataNode;
 				var eData = new DataValue();
 				eData.ReturnType = data.ReturnType.AssemblyQualifiedName;
-				mewRef.Index = DataRecords.Count;
-				eData.Index = mewRef.Index;
+				newRef.Index = DataRecords.Count;
+				eData.Index = newRef.Index;
 				DataRecords.Add(eData);
 				eData.DataType = data.DataType;
 				eData.Value = data.Value;
@@ -100,8 +100,8 @@ namespace BelteMex.ProgramTool.Command
 				var opNode = node as OperatorNode;
 				var opValue = new OperatorValue();
 				opValue.ReturnType = opNode.ReturnType.AssemblyQualifiedName;
-				mewRef.Index = OperatorRecords.Count;
-				opValue.Index = mewRef.Index;
+				newRef.Index = OperatorRecords.Count;
+				opValue.Index = newRef.Index;
 				OperatorRecords.Add(opValue);
 				opValue.Operator = opNode.Operator;
 				
@@ -119,8 +119,8 @@ namespace BelteMex.ProgramTool.Command
 				var methodNode = node as MethodNode;
 				var methodValue = new MethodValue();
 				methodValue.ReturnType = methodNode.ReturnType.AssemblyQualifiedName;
-				mewRef.Index = MethodRecords.Count;
-				methodValue.Index = mewRef.Index;
+				newRef.Index = MethodRecords.Count;
+				methodValue.Index = newRef.Index;
 				MethodRecords.Add(methodValue);
 				methodValue.ObjectRef = SerializeNode(methodNode.Object);
 				var paramType = DataNode.AsType(methodNode.Object);
@@ -197,8 +197,8 @@ namespace BelteMex.ProgramTool.Command
 				var conNode = node as ConstructorNode;
 				var conValue = new ConstructorValue();
 				conValue.ReturnType = conNode.ReturnType.AssemblyQualifiedName;
-				mewRef.Index = ConstructorRecords.Count;
-				conValue.Index = mewRef.Index;
+				newRef.Index = ConstructorRecords.Count;
+				conValue.Index = newRef.Index;
 				ConstructorRecords.Add(conValue);
 				if(conNode.Type.IsGenericType)
 				{
@@ -257,8 +257,8 @@ namespace BelteMex.ProgramTool.Command
 				var varNode = node as VariableNode;
 				var varValue = new VariableValue();
 				varValue.ReturnType = varNode.ReturnType.AssemblyQualifiedName;
-				mewRef.Index = VariableRecords.Count;
-				varValue.Index = mewRef.Index;
+				newRef.Index = VariableRecords.Count;
+				varValue.Index = newRef.Index;
 				VariableRecords.Add(varValue);
 				varValue.Name = varNode.Name;
 				varValue.IsSet = varNode.IsSet;
@@ -268,29 +268,29 @@ namespace BelteMex.ProgramTool.Command
 				}
 				break;
 			}
-			return mewRef;
+			return newRef;
 
 		}
 
 		private StatementRef SerializeNode(StatementNode node)
 		{
-			StatementRef mewRef = new StatementRef();
-			mewRef.Type = node.NodeType;
-			switch (mewRef.Type)
+			StatementRef newRef = new StatementRef();
+			newRef.Type = node.NodeType;
+			switch (newRef.Type)
 			{
 			case StatementType.Action:
 				var actNode = node as ActionNode;
 				var actValue = new ActionValue();
-				mewRef.Index = ActionRecords.Count;
-				actValue.Index = mewRef.Index;
+				newRef.Index = ActionRecords.Count;
+				actValue.Index = newRef.Index;
 				ActionRecords.Add(actValue);
 				actValue.Action = SerializeNode(actNode.Action);
 				break;
 			case StatementType.Operation:
 				var opNode = node as OperationNode;
 				var opValue = new OperationValue();
-				mewRef.Index = OperationRecords.Count;
-				opValue.Index = mewRef.Index;
+				newRef.Index = OperationRecords.Count;
+				opValue.Index = newRef.Index;
 				OperationRecords.Add(opValue);
 				opValue.Type = opNode.Operation;
 				switch (opNode.Operation)
@@ -331,8 +331,8 @@ namespace BelteMex.ProgramTool.Command
 			case StatementType.StatementList:
 				var staListNode = node as StatementListNode;
 				var staListValue = new StatementListValue();
-				mewRef.Index = StatementListRecords.Count;
-				staListValue.Index = mewRef.Index;
+				newRef.Index = StatementListRecords.Count;
+				staListValue.Index = newRef.Index;
 				StatementListRecords.Add(staListValue);
 				staListValue.Actions = new StatementRef[staListNode.Statements.Count];
 				for (int i = 0; i < staListValue.Actions.Length; ++i)
@@ -343,15 +343,15 @@ namespace BelteMex.ProgramTool.Command
 			case StatementType.Control:
 				var ctrlNode = node as ControlNode;
 				var ctrlValue = new ControlValue();
-				mewRef.Index = ControlRecords.Count;
-				ctrlValue.Index = mewRef.Index;
+				newRef.Index = ControlRecords.Count;
+				ctrlValue.Index = newRef.Index;
 				ControlRecords.Add(ctrlValue);
 				ctrlValue.Type = ctrlNode.Type;
 				break;
 			default:
 				throw new InvalidDataException("Invalid node type on SerializeNode()");
 			}
-			return mewRef;
+			return newRef;
 		}
 
 		private CommandNode DeserializeNode(CommandRef val)
