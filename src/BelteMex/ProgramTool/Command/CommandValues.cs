@@ -259,11 +259,4 @@ namespace BelteMex.ProgramTool.Command
             get { return string.IsNullOrEmpty(TypeName) ? null : System.Type.GetType(TypeName); }
         }
     }
-
-    public class InvalidDataException : Exception
-    {
-        public InvalidDataException(string message) : base(message)
-        {
-        }
-    }
 }

@@ -6,6 +6,7 @@ namespace BelteMex.ProgramTool.Command
 	using UnityEngine.Serialization;
 	using SLua;
 	using System;
+	using System.IO;
 	using BelteMex.Tween;
 
 	/// <summary>
