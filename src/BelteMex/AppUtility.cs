@@ -339,60 +339,60 @@ namespace BelteMex
 				return new Color(V, V, V);
 			if (V == 0f)
 				return Color.black;
-			Color black = Color.black;
+			Color rgb = Color.black;
 			float f = H * 6f;
 			int index = Mathf.FloorToInt(f);
-			float num1 = f - (float)index;
-			float num2 = V * (1f - S);
-			float num3 = V * (1f - S * num1);
-			float num4 = V * (1f - S * (1f - num1));
+			float fraction = f - index;
+			float p = V * (1f - S);
+			float q = V * (1f - S * fraction);
+			float t = V * (1f - S * (1f - fraction));
 			switch (index + 1)
 			{
 				case 0:
-					black.r = V;
-					black.g = num2;
-					black.b = num3;
+					rgb.r = V;
+					rgb.g = p;
+					rgb.b = q;
 					break;
 				case 1:
-					black.r = V;
-					black.g = num4;
-					black.b = num2;
+					rgb.r = V;
+					rgb.g = t;
+					rgb.b = p;
 					break;
 				case 2:
-					black.r = num3;
-					black.g = V;
-					black.b = num2;
+					rgb.r = q;
+					rgb.g = V;
+					rgb.b = p;
 					break;
 				case 3:
-					black.r = num2;
-					black.g = V;
-					black.b = num4;
+					rgb.r = p;
+					rgb.g = V;
+					rgb.b = t;
 					break;
 				case 4:
-					black.r = num2;
-					black.g = num3;
-					black.b = V;
+					rgb.r = p;
+					rgb.g = q;
+					rgb.b = V;
 					break;
 				case 5:
-					black.r = num4;
-					black.g = num2;
-					black.b = V;
+					rgb.r = t;
+					rgb.g = p;
+					rgb.b = V;
 					break;
 				case 6:
-					black.r = V;
-					black.g = num2;
-					black.b = num3;
+					rgb.r = V;
+					rgb.g = p;
+					rgb.b = q;
 					break;
 				case 7:
-					black.r = V;
-					black.g = num4;
-					black.b = num2;
+					rgb.r = V;
+					rgb.g = t;
+					rgb.b = p;
 					break;
 			}
-			black.r = Mathf.Clamp(black.r, 0.0f, 1f);
-			black.g = Mathf.Clamp(black.g, 0.0f, 1f);
-			black.b = Mathf.Clamp(black.b, 0.0f, 1f);
-			return black;
+			rgb.r = Mathf.Clamp(rgb.r, 0.0f, 1f);
+			rgb.g = Mathf.Clamp(rgb.g, 0.0f, 1f);
+			rgb.b = Mathf.Clamp(rgb.b, 0.0f, 1f);
+			return rgb;
 		}
 
 		/// <summary> 2D 객체 응시 </summary>
