@@ -17,32 +17,31 @@ namespace BelteMex
 
 		private static Dictionary<string, string> m_OverrideVariable = new Dictionary<string, string>();
 
-		static char[] spch = new char[] { '.' };
+		static char[] versionSeparators = new char[] { '.' };
 
 		[DoToLua]
 		public static bool InvokeApp(string otherapp_name)
 		{
-			var pkname = otherapp_name;
 			var playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-			var obj = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
+			var activity = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
 
-			var packageManager = obj.Call<AndroidJavaObject>("getPackageManager");
+			var packageManager = activity.Call<AndroidJavaObject>("getPackageManager");
 
-			var isAppExist = false;
+			var isAppMissing = false;
 			AndroidJavaObject launchObject = null;
 			try
 			{
-				launchObject = packageManager.Call<AndroidJavaObject>("getLaunchIntentForPackage", pkname);
+				launchObject = packageManager.Call<AndroidJavaObject>("getLaunchIntentForPackage", otherapp_name);
 			}
 			catch (Exception)
 			{
-				isAppExist = true;
+				isAppMissing = true;
 			}
 
-			if (isAppExist || launchObject == null)
+			if (isAppMissing || launchObject == null)
 				return false;
 
-			obj.Call("startActivity", launchObject);
+			activity.Call("startActivity", launchObject);
 
 			return true;
 		}
@@ -125,8 +124,8 @@ namespace BelteMex
 		[DoToLua]
 		public static int VersionCompare(string ver1, string ver2)
 		{
-			string[] arrVer1 = ver1.Split(spch, StringSplitOptions.RemoveEmptyEntries);
-			string[] arrVer2 = ver2.Split(spch, StringSplitOptions.RemoveEmptyEntries);
+			string[] arrVer1 = ver1.Split(versionSeparators, StringSplitOptions.RemoveEmptyEntries);
+			string[] arrVer2 = ver2.Split(versionSeparators, StringSplitOptions.RemoveEmptyEntries);
 
 			int min = Math.Min(arrVer1.Length, arrVer2.Length);
 
@@ -539,23 +538,23 @@ namespace BelteMex
 		[DoToLua]
 		public static string ExecuteProcess(string ExeFileName, string args)
 		{
-			Process john = new Process();
-			john.EnableRaisingEvents = false;
-			john.StartInfo.FileName = ExeFileName;
-			john.StartInfo.CreateNoWindow = true;
-			john.StartInfo.UseShellExecute = false;
-			john.StartInfo.RedirectStandardOutput = true;
-			john.StartInfo.Arguments = args;
+			Process process = new Process();
+			process.EnableRaisingEvents = false;
+			process.StartInfo.FileName = ExeFileName;
+			process.StartInfo.CreateNoWindow = true;
+			process.StartInfo.UseShellExecute = false;
+			process.StartInfo.RedirectStandardOutput = true;
+			process.StartInfo.Arguments = args;
 			
-			john.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+			process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-			john.Start();
-			var x = john.StandardOutput.ReadLine();
-			john.StandardOutput.ReadToEnd();
-			john.WaitForExit();
-			john.Dispose();
+			process.Start();
+			var firstLine = process.StandardOutput.ReadLine();
+			process.StandardOutput.ReadToEnd();
+			process.WaitForExit();
+			process.Dispose();
 
-			return x;
+			return firstLine;
 		}
 
 		public static void TextAppend(Text text, string data)
