@@ -16,7 +16,7 @@ namespace BelteMex.Network
             public abstract void serialize(JSONClass jc, object obj);
             public abstract void deserialize(JSONClass jc, object obj);
         }
-        class serializeCache1 : serializeCache
+        class serializeCacheField : serializeCache
         {
             public FieldInfo info;
             public override void serialize(JSONClass jc, object obj)
@@ -32,7 +32,7 @@ namespace BelteMex.Network
                 }
             }
         }
-        class serializeCache2 : serializeCache
+        class serializeCacheProperty : serializeCache
         {
             public PropertyInfo info;
             public override void serialize(JSONClass jc, object obj)
@@ -48,7 +48,7 @@ namespace BelteMex.Network
                 }
             }
         }
-        class serializeCache3 : serializeCache
+        class serializeCacheCustomField : serializeCache
         {
             public FieldInfo info;
             public ICustomSerializer custom;
@@ -65,7 +65,7 @@ namespace BelteMex.Network
                 }
             }
         }
-        class serializeCache4 : serializeCache
+        class serializeCacheCustomProperty : serializeCache
         {
             public PropertyInfo info;
             public ICustomSerializer custom;
@@ -116,11 +116,11 @@ namespace BelteMex.Network
                 {
                     if (serializeAttr != null && serializeAttr.CustomSerializer != null)
                     {
-                        cacheList.list.Add(new serializeCache3() { info = field, custom = serializeAttr.CustomSerializer });
+                        cacheList.list.Add(new serializeCacheCustomField() { info = field, custom = serializeAttr.CustomSerializer });
                     }
                     else
                     {
-                        cacheList.list.Add(new serializeCache1() { info = field });
+                        cacheList.list.Add(new serializeCacheField() { info = field });
                     }
 
                 }
@@ -136,11 +136,11 @@ namespace BelteMex.Network
                 {
                     if (serializeAttr != null && serializeAttr.CustomSerializer != null)
                     {
-                        cacheList.list.Add(new serializeCache4() { info = prop, custom = serializeAttr.CustomSerializer });
+                        cacheList.list.Add(new serializeCacheCustomProperty() { info = prop, custom = serializeAttr.CustomSerializer });
                     }
                     else
                     {
-                        cacheList.list.Add(new serializeCache2() { info = prop });
+                        cacheList.list.Add(new serializeCacheProperty() { info = prop });
                     }
                 }
             }
