@@ -325,18 +325,18 @@ namespace BelteMex.Network
             }
             if (jc != null)
             {
-                foreach (KeyValuePair<string, JSONNode> obj in jc)
+                foreach (KeyValuePair<string, JSONNode> entry in jc)
                 {
-                    JSONNode target = obj.Value;
+                    JSONNode target = entry.Value;
 					switch (target.Tag) {
 						case JSONBinaryTag.Array:
 						case JSONBinaryTag.Class:
-							pairs.Add (new KeyValuePair<string, string>(obj.Key, obj.Value));
+							pairs.Add (new KeyValuePair<string, string>(entry.Key, entry.Value));
 						break;
 						default:
-							JSONData temp = target as JSONData;
-							if (temp != null) { 
-								pairs.Add (new KeyValuePair<string, string>(obj.Key, temp.Value));
+							JSONData scalar = target as JSONData;
+							if (scalar != null) { 
+								pairs.Add (new KeyValuePair<string, string>(entry.Key, scalar.Value));
 							}
 							break;
 					}
@@ -387,8 +387,7 @@ namespace BelteMex.Network
         {
             try
             {
-                string enc_or_token = encryptedToken;
-                string json = (encryptedToken == null) ? "{}" : (encrypted) ? Common.Cryptography.AES.Decrypt(enc_or_token, aesCfg) : enc_or_token;
+                string json = (encryptedToken == null) ? "{}" : (encrypted) ? Common.Cryptography.AES.Decrypt(encryptedToken, aesCfg) : encryptedToken;
                 return Convert(json, id, responseHeaders);
             }
             catch (Exception)
@@ -402,7 +401,7 @@ namespace BelteMex.Network
             data.UserData = UserData;
             StartCoroutine(this.CreateProcess(data, URL, SubFolder, TokenName));
         }
-        protected IEnumerator CreateProcess(WebRequestDataBase data, string url, string subFolder, string tokeName)
+        protected IEnumerator CreateProcess(WebRequestDataBase data, string url, string subFolder, string tokenName)
         {
             UnityWebRequest web = null;
             string add = string.Empty; // for http query
@@ -467,7 +466,7 @@ namespace BelteMex.Network
                                 if (post == null)
                                     yield break;
                                 WWWForm wwwForm = new WWWForm();
-                                wwwForm.AddField(tokeName, post);
+                                wwwForm.AddField(tokenName, post);
                                 web = UnityWebRequest.Post(uri, wwwForm);
                             }
                             break;
@@ -545,7 +544,7 @@ namespace BelteMex.Network
             {
                 web.SetRequestHeader(kpair.Key, kpair.Value);
             }
-            bool reponseEncrypted = ResponseEncrypted;
+            bool responseEncrypted = ResponseEncrypted;
             bool binaryResponse = BinaryResponse;
             if (UseTimeOut)
             {
@@ -627,8 +626,8 @@ namespace BelteMex.Network
             }
             web.Dispose();
             WebResponseData response = (binaryResponse)
-                ? ConvertBytes(reponseEncrypted, bytesData, data.ResponseID, responseHeaders)
-                : FromToken(reponseEncrypted, responseToken, data.ResponseID, responseHeaders);
+                ? ConvertBytes(responseEncrypted, bytesData, data.ResponseID, responseHeaders)
+                : FromToken(responseEncrypted, responseToken, data.ResponseID, responseHeaders);
             if (response != null)
             {
                 response.UserData = data.UserData;
