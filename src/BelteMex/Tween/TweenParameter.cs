@@ -621,12 +621,12 @@ namespace BelteMex.Tween
 		[SLua.DoNotToLua]
 		public TweenParameter BeforeStart(Action act)
 		{
-			var face = StartAction;
+			var previous = StartAction;
 			StartAction = (TweenParameterBase o) =>
 			{
 				act();
 			};
-			StartAction += face;
+			StartAction += previous;
 			return this;
 		}
 
@@ -639,24 +639,24 @@ namespace BelteMex.Tween
 		[SLua.DoNotToLua]
 		public TweenParameter BeforeFinal(Action act)
 		{
-			var face = FinalAction;
+			var previous = FinalAction;
 			FinalAction = (TweenParameterBase o) =>
 			{
 				act();
 			};
-			FinalAction += face;
+			FinalAction += previous;
 			return this;
 		}
 
 		[SLua.DoNotToLua]
 		public TweenParameter BeforeUpdate(Action<float> act)
 		{
-			var face = UpdateAction;
+			var previous = UpdateAction;
 			UpdateAction = (o, t, s) =>
 			{
 				act(t);
 			};
-			UpdateAction += face;
+			UpdateAction += previous;
 			return this;
 		}
 		[SLua.DoNotToLua]
@@ -1308,7 +1308,7 @@ namespace BelteMex.Tween
 
 
 			// Nextするときには参照しなくてはならない
-			var brainSaving = _script;
+			var script = _script;
 			if (ClearCoroutine)
 				Coroutine = null;
 			if (Next != null)
@@ -1317,7 +1317,7 @@ namespace BelteMex.Tween
 				{
 					Next.beginTween.currentTween = Next;
 				}
-				Next.startTween(brainSaving);
+				Next.startTween(script);
 			}
 		}
 	}
