@@ -293,17 +293,17 @@ namespace EVVAVEX
                 headers.Add(RequestCookieName, m_Ticket);
             }
 
-            JSONClass jpost = new JSONClass();
-            OnProcessQuery("upload", jpost);
-
             JSONClass jquery = new JSONClass();
-            OnProcessPost("upload", jquery);
+            OnProcessQuery("upload", jquery);
+
+            JSONClass jpost = new JSONClass();
+            OnProcessPost("upload", jpost);
 
             OnRequestStart.Invoke();
 
             Web.UserData = null;
 
-            Web.JsonObjectRequestUpload(ID_Upload, ID_Upload, jpost, jquery, files, headers);
+            Web.JsonObjectRequestUpload(ID_Upload, ID_Upload, jquery, jpost, files, headers);
         }
 
         //------------------------------------------------------------------
