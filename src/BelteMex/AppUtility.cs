@@ -17,32 +17,31 @@ namespace BelteMex
 
 		private static Dictionary<string, string> m_OverrideVariable = new Dictionary<string, string>();
 
-		static char[] spch = new char[] { '.' };
+		static char[] versionSeparators = new char[] { '.' };
 
 		[DoToLua]
 		public static bool InvokeApp(string otherapp_name)
 		{
-			var pkname = otherapp_name;
 			var playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-			var obj = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
+			var activity = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
 
-			var packageManager = obj.Call<AndroidJavaObject>("getPackageManager");
+			var packageManager = activity.Call<AndroidJavaObject>("getPackageManager");
 
-			var isAppExist = false;
+			var isAppMissing = false;
 			AndroidJavaObject launchObject = null;
 			try
 			{
-				launchObject = packageManager.Call<AndroidJavaObject>("getLaunchIntentForPackage", pkname);
+				launchObject = packageManager.Call<AndroidJavaObject>("getLaunchIntentForPackage", otherapp_name);
 			}
 			catch (Exception)
 			{
-				isAppExist = true;
+				isAppMissing = true;
 			}
 
-			if (isAppExist || launchObject == null)
+			if (isAppMissing || launchObject == null)
 				return false;
 
-			obj.Call("startActivity", launchObject);
+			activity.Call("startActivity", launchObject);
 
 			return true;
 		}
@@ -125,8 +124,8 @@ namespace BelteMex
 		[DoToLua]
 		public static int VersionCompare(string ver1, string ver2)
 		{
-			string[] arrVer1 = ver1.Split(spch, StringSplitOptions.RemoveEmptyEntries);
-			string[] arrVer2 = ver2.Split(spch, StringSplitOptions.RemoveEmptyEntries);
+			string[] arrVer1 = ver1.Split(versionSeparators, StringSplitOptions.RemoveEmptyEntries);
+			string[] arrVer2 = ver2.Split(versionSeparators, StringSplitOptions.RemoveEmptyEntries);
 
 			int min = Math.Min(arrVer1.Length, arrVer2.Length);
 
@@ -339,60 +338,60 @@ namespace BelteMex
 				return new Color(V, V, V);
 			if (V == 0f)
 				return Color.black;
-			Color black = Color.black;
+			Color rgb = Color.black;
 			float f = H * 6f;
 			int index = Mathf.FloorToInt(f);
-			float num1 = f - (float)index;
-			float num2 = V * (1f - S);
-			float num3 = V * (1f - S * num1);
-			float num4 = V * (1f - S * (1f - num1));
+			float fraction = f - index;
+			float p = V * (1f - S);
+			float q = V * (1f - S * fraction);
+			float t = V * (1f - S * (1f - fraction));
 			switch (index + 1)
 			{
 				case 0:
-					black.r = V;
-					black.g = num2;
-					black.b = num3;
+					rgb.r = V;
+					rgb.g = p;
+					rgb.b = q;
 					break;
 				case 1:
-					black.r = V;
-					black.g = num4;
-					black.b = num2;
+					rgb.r = V;
+					rgb.g = t;
+					rgb.b = p;
 					break;
 				case 2:
-					black.r = num3;
-					black.g = V;
-					black.b = num2;
+					rgb.r = q;
+					rgb.g = V;
+					rgb.b = p;
 					break;
 				case 3:
-					black.r = num2;
-					black.g = V;
-					black.b = num4;
+					rgb.r = p;
+					rgb.g = V;
+					rgb.b = t;
 					break;
 				case 4:
-					black.r = num2;
-					black.g = num3;
-					black.b = V;
+					rgb.r = p;
+					rgb.g = q;
+					rgb.b = V;
 					break;
 				case 5:
-					black.r = num4;
-					black.g = num2;
-					black.b = V;
+					rgb.r = t;
+					rgb.g = p;
+					rgb.b = V;
 					break;
 				case 6:
-					black.r = V;
-					black.g = num2;
-					black.b = num3;
+					rgb.r = V;
+					rgb.g = p;
+					rgb.b = q;
 					break;
 				case 7:
-					black.r = V;
-					black.g = num4;
-					black.b = num2;
+					rgb.r = V;
+					rgb.g = t;
+					rgb.b = p;
 					break;
 			}
-			black.r = Mathf.Clamp(black.r, 0.0f, 1f);
-			black.g = Mathf.Clamp(black.g, 0.0f, 1f);
-			black.b = Mathf.Clamp(black.b, 0.0f, 1f);
-			return black;
+			rgb.r = Mathf.Clamp(rgb.r, 0.0f, 1f);
+			rgb.g = Mathf.Clamp(rgb.g, 0.0f, 1f);
+			rgb.b = Mathf.Clamp(rgb.b, 0.0f, 1f);
+			return rgb;
 		}
 
 		/// <summary> 2D 객체 응시 </summary>
@@ -539,23 +538,23 @@ namespace BelteMex
 		[DoToLua]
 		public static string ExecuteProcess(string ExeFileName, string args)
 		{
-			Process john = new Process();
-			john.EnableRaisingEvents = false;
-			john.StartInfo.FileName = ExeFileName;
-			john.StartInfo.CreateNoWindow = true;
-			john.StartInfo.UseShellExecute = false;
-			john.StartInfo.RedirectStandardOutput = true;
-			john.StartInfo.Arguments = args;
+			Process process = new Process();
+			process.EnableRaisingEvents = false;
+			process.StartInfo.FileName = ExeFileName;
+			process.StartInfo.CreateNoWindow = true;
+			process.StartInfo.UseShellExecute = false;
+			process.StartInfo.RedirectStandardOutput = true;
+			process.StartInfo.Arguments = args;
 			
-			john.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+			process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-			john.Start();
-			var x = john.StandardOutput.ReadLine();
-			john.StandardOutput.ReadToEnd();
-			john.WaitForExit();
-			john.Dispose();
+			process.Start();
+			var firstLine = process.StandardOutput.ReadLine();
+			process.StandardOutput.ReadToEnd();
+			process.WaitForExit();
+			process.Dispose();
 
-			return x;
+			return firstLine;
 		}
 
 		public static void TextAppend(Text text, string data)
