@@ -266,8 +266,8 @@ public class TouchControl : MonoBehaviour {
 	public void ScaleValue(){
 		Sc = slide.value * scallSpeed;
 		Sc = Mathf.Clamp (Sc, scalemin, scalemax);
-		float scc = Mathf.Lerp (Imagetargetpar.localPosition.y, -Sc, 0.1f);
-		Imagetargetpar.localPosition = new Vector3 (0, scc, 0);
+		float y = Mathf.Lerp (Imagetargetpar.localPosition.y, -Sc, 0.1f);
+		Imagetargetpar.localPosition = new Vector3 (0, y, 0);
 	}
 
 
