@@ -388,7 +388,6 @@ public class TouchControl2 : MonoBehaviour {
 						Vector3 nextpos = target.position + movec / moveDis;
 						float posx = Mathf.Clamp(nextpos.x,-52,20);
 						float posz = Mathf.Clamp(nextpos.z,-88,91);
-						Vector3 vec = mycamera.position;
 						target.transform.position = new Vector3(posx,target.transform.position.y,posz);
 					}
 				}  

@@ -48,7 +48,6 @@ public class UIChange : MonoBehaviour
             UIList[ID].Scene.gameObject.SetActive(true);
             UIList[ID].StartEvent.Invoke();
             cover.blocksRaycasts = true;
-            float tempAlpha = cover.alpha;
             for (int i = 0; i < UIList.Length; i++)            
                 UIList[i].Scene.blocksRaycasts = false;            
             // The new fade starts from whatever alpha the killed sequence left, still taking the
